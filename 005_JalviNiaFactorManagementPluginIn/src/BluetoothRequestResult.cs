@@ -1,0 +1,12 @@
+namespace JalviNia.FactorManagement.PluginInterface
+{
+    public enum BluetoothRequestResult
+    {
+        /// <summary>
+        /// Member name is spelled Succeded; renaming it changes the enum's public contract.
+        /// </summary>
+        Succeded,
+
+        Failed,
+    }
+}

@@ -1,0 +1,9 @@
+namespace MfaFactorManagement.ExternalEnroll.EngineEnrollment
+{
+    /// <summary>
+    /// Declares no members beyond ExternalEngineEnrollBase.
+    /// </summary>
+    class CheckingStatusViewModel : ExternalEngineEnrollBase
+    {
+    }
+}

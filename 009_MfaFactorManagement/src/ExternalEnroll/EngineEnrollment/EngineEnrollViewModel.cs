@@ -1,0 +1,9 @@
+namespace MfaFactorManagement.ExternalEnroll.EngineEnrollment
+{
+    /// <summary>
+    /// Declares no members; everything comes from ExternalEngineEnrollBase.
+    /// </summary>
+    class EngineEnrollViewModel : ExternalEngineEnrollBase
+    {
+    }
+}
