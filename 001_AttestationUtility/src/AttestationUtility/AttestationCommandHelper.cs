@@ -330,7 +330,7 @@ Flags:
         {
             try
             {
-                TlvDictionary.TagVsValue[] tlvList = TlvDictionary.DeSerializeToTlvDictionaryWithTags(policy, 0);
+                TlvDictionary.TagVsValue[] tlvList = TlvDictionary.DeSerializeToTlvDictionaryWithTags(policy, 0).ToArray();
                 foreach (TlvDictionary.TagVsValue tlv in tlvList)
                 {
                     if (tlv.Tag == 31618)
@@ -357,7 +357,7 @@ Flags:
             Task<HttpResponseMessage> response = null;
             try
             {
-                Uri URIToDownload = new Uri(string.Format("https://verify.epid.trustedservices.intel.com/epid11/{0}/pubkey.crt", groupID));
+                Uri URIToDownload = new Uri(string.Format(System.Configuration.ConfigurationManager.AppSettings["EpidCertificateUrlFormat"] ?? "https://verify.epid.trustedservices.intel.com/epid11/{0}/pubkey.crt", groupID));
                 response = client.GetAsync(URIToDownload);
                 // Blocking with Wait keeps this method synchronous for the command-line caller.
                 response.Wait();
