@@ -20,6 +20,7 @@ namespace BraneVio.Models
             /// bit set become negative ints.
             /// </summary>
             ERROR_SUCCESS = 0,
+            ErrorSuccess = ERROR_SUCCESS,
             NTE_PROV_DLL_NOT_FOUND = unchecked((int)0x8009001EL),
             ERROR_FILE_NOT_FOUND = unchecked((int)0x00000002L),
             ERROR_INVALID_HANDLE = unchecked((int)0x00000006L),

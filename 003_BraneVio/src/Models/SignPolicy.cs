@@ -1,4 +1,3 @@
-using CodeIntegrity;
 using BraneVio.Properties;
 using Microsoft.Win32.SafeHandles;
 using System;
