@@ -6,7 +6,10 @@ namespace JalviNia.FactorManagement.PluginInterface
         /// Member name is spelled Succeded; renaming it changes the enum's public contract.
         /// </summary>
         Succeded,
+        Successful = Succeded,
+        OK = Succeded,
 
         Failed,
+        BluetoothUnavailable = Failed,
     }
 }

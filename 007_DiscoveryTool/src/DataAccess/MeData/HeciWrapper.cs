@@ -187,6 +187,7 @@ namespace DiscoveryTool.DataAccess.MeData
         {
             Disconnected = -1,
             Connected = 0,
+            Success = Connected,
             NoDriver = 1,
             NeedAdmin = 2
         }
