@@ -728,7 +728,7 @@ namespace SmartCardTasks {
                     Registry.CurrentUser.DeleteSubKeyTree("Intel\\JalviNia");
                     oldInts = Registry.CurrentUser.OpenSubKey("Intel");
                     if (oldInts != null) {
-                        if (oldInts.GetSubKeyNames().Length == 0 && oldInts.GetSubKeyNames().Length == 0) {
+                        if (oldInts.GetSubKeyNames().Length == 0 && oldInts.GetValueNames().Length == 0) {
                             oldInts.Close();
                             Registry.CurrentUser.DeleteSubKey("Intel");
                         }

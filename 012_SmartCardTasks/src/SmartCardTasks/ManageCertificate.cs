@@ -1,6 +1,5 @@
 using CERTCLILib;
 using CERTENROLLLib;
-using Intel.Identity.IPP.Token;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,8 @@ namespace SmartCardTasks
         OK_NEEED_REBOOT,
         FAIL,
         ALLREADY_CREATED,
-        NOT_CREATED
+        NOT_CREATED,
+        CREATED = OK,
+        NEED_REBOOT = OK_NEEED_REBOOT
     }
 }
