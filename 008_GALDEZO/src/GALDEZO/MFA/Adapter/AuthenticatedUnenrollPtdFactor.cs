@@ -6,7 +6,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object, released on dispose or finalization.
     /// </summary>
-    public class AuthenticatedUnenrollPtdFactor : PtdUiAction
+    public partial class AuthenticatedUnenrollPtdFactor : PtdUiAction
     {
         /// <summary>
         /// Owned native object; null once released, so a second release does nothing.

@@ -7,7 +7,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object, released on dispose or finalization.
     /// </summary>
-    public class CheckPolicyIsInstalled : Action
+    public partial class CheckPolicyIsInstalled : Action
     {
         /// <summary>
         /// Owned native object; null once released, so a second release does nothing.

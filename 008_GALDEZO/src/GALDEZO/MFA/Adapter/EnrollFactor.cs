@@ -8,7 +8,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that owns two native objects: the impl and a 12-byte context block.
     /// </summary>
-    public class EnrollFactor : Action
+    public partial class EnrollFactor : Action
     {
         private unsafe std.rg* m_impl;
         /// <summary>

@@ -7,7 +7,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object, released on dispose or finalization.
     /// </summary>
-    public class EnrollPtdFactor : PtdUiAction
+    public partial class EnrollPtdFactor : PtdUiAction
     {
         /// <summary>
         /// Owned native object; null once released, so a second release does nothing.

@@ -8,7 +8,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object. It is released only by an explicit Dispose.
     /// </summary>
-    public class FactorsDataAction : Action
+    public partial class FactorsDataAction : Action
     {
         private unsafe std.sm* m_impl;
         private string[][] m_factorSets;

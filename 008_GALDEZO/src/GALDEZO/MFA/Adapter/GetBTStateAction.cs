@@ -7,7 +7,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object. It is released only by an explicit Dispose.
     /// </summary>
-    public class GetBTStateAction : Action
+    public partial class GetBTStateAction : Action
     {
         private unsafe std.va* m_impl;
 

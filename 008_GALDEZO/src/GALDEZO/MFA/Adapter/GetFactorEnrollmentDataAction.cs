@@ -8,7 +8,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object. It is released only by an explicit Dispose.
     /// </summary>
-    public class GetFactorEnrollmentDataAction : Action
+    public partial class GetFactorEnrollmentDataAction : Action
     {
         private unsafe std.vn* m_impl;
 

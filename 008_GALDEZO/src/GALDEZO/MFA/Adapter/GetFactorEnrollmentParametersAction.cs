@@ -8,7 +8,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object. It is released only by an explicit Dispose.
     /// </summary>
-    public class GetFactorEnrollmentParametersAction : Action
+    public partial class GetFactorEnrollmentParametersAction : Action
     {
         private unsafe std.wt* m_impl;
 

@@ -8,7 +8,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object. It is released only by an explicit Dispose.
     /// </summary>
-    public class GetUsersAction : Action
+    public partial class GetUsersAction : Action
     {
         private unsafe std.wh* m_impl;
 

@@ -6,7 +6,7 @@ namespace GALDEZO.MFA.Adapter
     /// <summary>
     /// Action that holds one native object, released on dispose or finalization.
     /// </summary>
-    public class ProofedUnenrollPtdFactor : PtdUiAction
+    public partial class ProofedUnenrollPtdFactor : PtdUiAction
     {
         /// <summary>
         /// Owned native object; null once released, so a second release does nothing.
