@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -17,20 +16,8 @@ public class IARecoveryTests
     /// <summary>Starts the tool as a user would, with the environment it reads; returns the exit code.</summary>
     static int Start(string arguments, out string output)
     {
-        var info = new ProcessStartInfo("mono", "\"" + Exe + "\" " + arguments)
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        };
-        info.EnvironmentVariables["ProgramFiles(x86)"] = TestSupport.NewFolder();
-        info.EnvironmentVariables["MONO_IOMAP"] = "all";
-        using (Process process = Process.Start(info))
-        {
-            output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            return process.ExitCode;
-        }
+        return TestSupport.Start("mono", "\"" + Exe + "\" " + arguments, out output,
+            ("ProgramFiles(x86)", TestSupport.NewFolder()), ("MONO_IOMAP", "all"));
     }
 
     [Fact]

@@ -31,22 +31,31 @@ static class TestSupport
         return folder;
     }
 
-    public static string Run(string file, string arguments, string workingDirectory = null)
+    /// <summary>Starts a process with these environment variables added; returns its exit code.</summary>
+    public static int Start(string file, string arguments, out string output, params (string name, string value)[] environment)
     {
         var info = new ProcessStartInfo(file, arguments)
         {
             UseShellExecute = false,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            WorkingDirectory = workingDirectory ?? Environment.CurrentDirectory,
         };
+        foreach (var variable in environment)
+        {
+            info.EnvironmentVariables[variable.name] = variable.value;
+        }
         using (Process process = Process.Start(info))
         {
-            string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+            output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
             process.WaitForExit();
-            Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + output);
-            return output;
+            return process.ExitCode;
         }
+    }
+
+    public static string Run(string file, string arguments)
+    {
+        Assert.True(Start(file, arguments, out string output) == 0, file + " " + arguments + ": " + output);
+        return output;
     }
 
     /// <summary>
