@@ -18,12 +18,16 @@ namespace Intel.Security
         private const string Caption = "Code signature check";
 
         /// <summary>
+        /// This tool's own signer, read once: every check compares against it.
+        /// </summary>
+        private static readonly Lazy<FileCertInfo> OwnCertInfo = new Lazy<FileCertInfo>(() => GetFileCertInfo(typeof(SafeCode).Assembly.Location));
+
+        /// <summary>
         /// Checks that this tool's own file is signed, then each of files against it.
         /// </summary>
         public static bool TestSafeCode(List<string> files, Action<string, string> onError, bool allowUnsigned, bool exitOnError)
         {
-            string ownPath = typeof(SafeCode).Assembly.Location;
-            bool safe = GetFileCertInfo(ownPath).IsSign || allowUnsigned || Fail(onError, exitOnError, "{0} is not signed.", ownPath);
+            bool safe = OwnCertInfo.Value.IsSign || allowUnsigned || Fail(onError, exitOnError, "{0} is not signed.", typeof(SafeCode).Assembly.Location);
             foreach (string file in files)
             {
                 safe &= TestAnyProcess(file, onError, allowUnsigned, exitOnError);
@@ -45,7 +49,7 @@ namespace Intel.Security
             {
                 return allowUnsigned || Fail(onError, exitOnError, "{0} is not signed.", path);
             }
-            return GetFileCertInfo(typeof(SafeCode).Assembly.Location).IsSignatureEqual(fileCertInfo)
+            return OwnCertInfo.Value.IsSignatureEqual(fileCertInfo)
                 || Fail(onError, exitOnError, "{0} is not signed by the publisher of this tool.", path);
         }
 
