@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using static TlvDictionary;
+using static AuthenticateProfileEditor.Helper.TlvDictionary;
 
 namespace AuthenticateProfileEditor.Helper
 {

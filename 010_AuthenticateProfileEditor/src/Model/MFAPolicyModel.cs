@@ -1,5 +1,4 @@
 using AuthenticateProfileEditor.Properties;
-using AuthenticatePolicyUICommons.Model;
 using ProfileEditorCommons;
 using System;
 using System.Collections.Generic;

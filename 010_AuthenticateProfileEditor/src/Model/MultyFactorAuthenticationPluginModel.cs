@@ -461,6 +461,8 @@ namespace AuthenticateProfileEditor.Model
                 if (bp != null)
                 {
                     bp.certParams = action.certParams;
+                    // The stream has no time tolerance; keep the one SetActionSettings read from the host section.
+                    action.actionParams.WALTimeTolerance = bp.actionParams.WALTimeTolerance;
                     bp.actionParams = action.actionParams;
                     // we need to parse back all params with an older version, since their value could had been changed from the new procesdure
                     var unParsedParams = bp.ActionDef.Parameters.Where(parsedParam => !action.Parameters.Any(guiParam => guiParam.Name == parsedParam.Name));

@@ -1,4 +1,3 @@
-using AuthenticatePolicyUICommons;
 using AuthenticateProfileEditor.Model;
 using AuthenticateProfileEditor.Properties;
 using AuthenticateProfileEditor.View.Behaviors;
