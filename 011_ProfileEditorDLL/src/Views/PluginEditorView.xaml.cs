@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ProfileEditorDLL.Views
+{
+    public partial class PluginEditorView : UserControl
+    {
+        public PluginEditorView() {
+            InitializeComponent();
+        }
+    }
+}
