@@ -1,4 +1,5 @@
 using CppInterface;
+using static CppInterface.BluetoothPairingSync;
 using JalviNia.FactorManagement.PluginInterface;
 using GALDEZO.MFA.Adapter;
 using Microsoft.Win32;
@@ -445,7 +446,7 @@ namespace MfaFactorManagement.BluetoothEnroll
                     EvaluateResult(result);
                 }
             }
-            catch (Intel.UtilityLib.EngineError ex)
+            catch (EngineError ex)
             {
                 Diagnostics.Log("BluetoothEnroll", Diagnostics.Severity.FAILURE, "Engine error: \"" + ex.Message + "\" with error code \"" + ex.ErrorCode + "\"");
                 FailurePage fail = new FailurePage(FailurePage.EnrollmentStatus.NotEnrolled);

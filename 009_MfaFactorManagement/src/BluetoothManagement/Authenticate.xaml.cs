@@ -10,7 +10,6 @@ using MfaFactorManagement.Model.Factors;
 using MfaFactorManagement.PinManagement;
 using Windows = System.Windows;
 using WinInterop = System.Windows.Interop;
-using NativeMethods = MfaFactorManagement.Common.PageAsyncNativeMethods;
 using Resources = MfaFactorManagement.Properties.Resources;
 using System.Windows.Interop;
 

@@ -88,5 +88,43 @@ namespace MfaFactorManagement.Common
                 (errorCode == INTEL_PTD_MGMT.ERR_PIN_THROTTLED) ||
                 (errorCode == INTEL_PTD_MGMT.ERR_PIN_CANNOT_REUSE_A_PREVIOUS_PIN);
         }
+
+        /// <summary>
+        /// The engine's result codes under the names used here, with the adapter's values.
+        /// </summary>
+        internal static class INTEL_MFAE
+        {
+            public const int ERR_INTERNAL_ERROR = ErrorCode.FAIL;
+            public const int ERR_SYSTEM_ERROR = ErrorCode.SYSTEM_ERROR;
+            public const int ERR_BUSY = ErrorCode.CURRENTLY_BUSY;
+            public const int ERR_NOT_IMPLEMENTED = ErrorCode.NOT_IMPLEMENTED_ERROR;
+            public const int ERR_BAD_PARAMS = ErrorCode.INVALID_PARAMETER_ERROR;
+            public const int ERR_BUF_TOO_SMALL = ErrorCode.INSUFFICIENT_BUFFER_ERROR;
+            public const int ERR_ALREADY_ENROLLED = ErrorCode.ALREADY_ENROLLED_ERROR;
+            public const int ERR_NOT_ENROLLED = ErrorCode.NOT_ENROLLED_ERROR;
+            public const int ERR_PIN_DOES_NOT_MATCH = ErrorCode.ENROLLMENT_PIN_ERROR;
+            public const int ERR_PTD_ERROR = ErrorCode.PTD_ERROR;
+            public const int ERR_TIMEOUT = ErrorCode.TIMEOUT;
+            public const int ERR_MAX_ENROLLMENTS = ErrorCode.ENROLLMENT_LIMIT_REACHED_ERROR;
+            public const int ERR_ENGINE_NOT_AVAILABLE = ErrorCode.ENGINE_NOT_AVAILABLE;
+            public const int ERR_SHUTTING_DOWN = ErrorCode.SHUTDOWN;
+            public const int ERR_AUTHENTICATION_FAILED = ErrorCode.AUTHENTICATION_ERROR;
+            public const int ERR_ENGINE_POLICY_NOT_SET = ErrorCode.POLICY_NOT_SET_ERROR;
+            public const int ERR_ENGINE_UNSUPPORTED_FACTOR = ErrorCode.UNSUPPORTED_FACTOR;
+            public const int ERR_ENGINE_FACTOR_NOT_PRE_ENROLLED = ErrorCode.FACTOR_NOT_PRE_ENROLLED;
+            public const int ERR_UNENROLL_FAILURE = ErrorCode.UNENROLL_FAILED;
+        }
+
+        /// <summary>
+        /// The PIN applet's codes, which the pad reports through its error message handler.
+        /// </summary>
+        internal static class INTEL_PTD_MGMT
+        {
+            public const int ERR_PIN_POLICY_FAILURE = ErrorCode.APPLET_ERR_PIN_POLICY_FAILURE;
+            public const int ERR_PIN_CANNOT_REUSE_A_PREVIOUS_PIN = ErrorCode.APPLET_ERR_ENROLLMENT_PIN_MISMATCH;
+            public const int ERR_PIN_ERR_BAD_OLDPASSWORD = ErrorCode.APPLET_ERR_INVALID_PIN;
+            public const int ERR_PIN_ERR_THROTTLING_THRESHOLD = ErrorCode.APPLET_ERR_THROTTLING_THRESHOLD;
+            public const int ERR_PIN_THROTTLED = ErrorCode.APPLET_ERR_THROTTLED;
+        }
     }
 }

@@ -59,6 +59,16 @@ namespace MfaFactorManagement.Common
                     }
                 },
                 {
+                    Factors.PhysicalSmartcard,
+                    new Dictionary<string, string>()
+                    {
+                        { "PageTitle", Resources.PhysicalSmartcardEnrollment_PageTitle },
+                        { "ErrorTitle", Resources.PhysicalSmartcardEnrollment_EngineEnrollment_NotSupported_Description },
+                        { "ErrorDetail", Resources.PhysicalSmartcardEnrollment_EngineEnrollment_NotSupported_ErrorDetail },
+                        { "ErrorAction", Resources.FailurePage_Action_Text }
+                    }
+                },
+                {
                     Factors.Bluetooth,
                     new Dictionary<string, string>()
                     {

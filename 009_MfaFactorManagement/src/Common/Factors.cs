@@ -1,5 +1,4 @@
 using MfaFactorManagement.Common;
-using MfaFactorManagement.Mocks;
 using MfaFactorManagement.Model.Actions;
 using MfaFactorManagement.Model.Factors;
 

@@ -20,6 +20,13 @@ namespace MfaFactorManagement.Controls
         private SolidColorBrush focusFactorBrush = new SolidColorBrush(Color.FromArgb(255, 22, 96, 160));
         private SolidColorBrush normalFactorBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF0063B0"));
 
+        /// <summary>
+        /// The factor's state as Initialize shows it, which the home page sorts by.
+        /// </summary>
+        public bool isFactorSupported { get; private set; }
+
+        public bool isFactorEnrolled { get; private set; }
+
         public FactorStatusControl()
         {
             InitializeComponent();
@@ -78,6 +85,8 @@ namespace MfaFactorManagement.Controls
                 isFactorEnrolled = false;
             }
 
+            this.isFactorSupported = factor.IsFactorSupported();
+            this.isFactorEnrolled = isFactorEnrolled;
             this.SetButtonStyle(isFactorEnrolled);
 
             Action.Uid = "FactorStatus." + _factor.EngineName + "EnrollmentButton";

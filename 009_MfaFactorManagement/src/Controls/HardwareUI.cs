@@ -10,7 +10,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Automation;
 
-using MfaFactorManagement.Controls.Configuration;
 
 
 namespace MfaFactorManagement.Controls

@@ -8,6 +8,7 @@ using GALDEZO.MFA;
 using MfaFactorManagement.Native;
 using GALDEZO.MFA.Adapter;
 using System.Threading;
+using Action = System.Action;
 
 namespace MfaFactorManagement.Controls
 {
@@ -257,6 +258,17 @@ namespace MfaFactorManagement.Controls
             catch (Exception ex)
             {
                 Diagnostics.Log("PinPad", Diagnostics.Severity.FAILURE, "Error submitting PIN: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Clears the digits typed on the pad, so the confirmation is counted afresh.
+        /// </summary>
+        public void ResetDigitCounter()
+        {
+            if (ui != null)
+            {
+                ui.Reset();
             }
         }
 

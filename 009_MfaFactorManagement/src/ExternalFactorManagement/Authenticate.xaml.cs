@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using GALDEZO.MFA.Adapter;
-using GALDEZO.MFA.Adapter.DB;
 using MfaFactorManagement.Common;
 using MfaFactorManagement.Controls;
 using MfaFactorManagement.Model.Factors;

@@ -9,8 +9,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Navigator = MfaFactorManagement.Common.Navigator;
-using Diag = MfaFactorManagement.Common.Diagnostics;
-using static MfaFactorManagement.Common.Diagnostics;
+using Diag = MfaFactorManagement.Diagnostics;
 
 namespace MfaFactorManagement.PinEnroll
 {

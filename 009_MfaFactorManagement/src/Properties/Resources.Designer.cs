@@ -2111,5 +2111,155 @@ namespace MfaFactorManagement.Properties {
                 return ResourceManager.GetString("YesButton_Content", resourceCulture);
             }
         }
+        
+        public static string JalviNiaVersion {
+            get {
+                return ResourceManager.GetString("JalviNiaVersion", resourceCulture);
+            }
+        }
+        
+        public static string Model_Factor_Physical_Smartcard_Name {
+            get {
+                return ResourceManager.GetString("Model_Factor_Physical_Smartcard_Name", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_EnrollPhysicalSmartCard_Description {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_EnrollPhysicalSmartCard_Description", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_EnrollPhysicalSmartCard_ErrorDetail {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_EnrollPhysicalSmartCard_ErrorDetail", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_EnrollPhysicalSmartCard_Retry {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_EnrollPhysicalSmartCard_Retry", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_Landing_EnrollButton {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_Landing_EnrollButton", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_Landing_Info {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_Landing_Info", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_NotSupported_Description {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_NotSupported_Description", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_NotSupported_ErrorDetail {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_NotSupported_ErrorDetail", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_PerformingEnrollment_Content {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_PerformingEnrollment_Content", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_Success_IntoTipHeader {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_Success_IntoTipHeader", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_Success_ReturnHome {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_Success_ReturnHome", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_Success_Status {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_Success_Status", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_Success_StatusLabel {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_Success_StatusLabel", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_EngineEnrollment_Success_SuccessMessage {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_EngineEnrollment_Success_SuccessMessage", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_Failure_Description {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_Failure_Description", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardEnrollment_PageTitle {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardEnrollment_PageTitle", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardManagement_Authenticate_Info {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardManagement_Authenticate_Info", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardManagement_Failure_Description {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardManagement_Failure_Description", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardManagement_Landing_Cancel {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardManagement_Landing_Cancel", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardManagement_Landing_Proceed {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardManagement_Landing_Proceed", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardManagement_Landing_Text1 {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardManagement_Landing_Text1", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardManagement_Landing_Text3 {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardManagement_Landing_Text3", resourceCulture);
+            }
+        }
+        
+        public static string PhysicalSmartcardManagement_Title {
+            get {
+                return ResourceManager.GetString("PhysicalSmartcardManagement_Title", resourceCulture);
+            }
+        }
+        
+        public static string SmartCardPinReplayInformation {
+            get {
+                return ResourceManager.GetString("SmartCardPinReplayInformation", resourceCulture);
+            }
+        }
     }
 }

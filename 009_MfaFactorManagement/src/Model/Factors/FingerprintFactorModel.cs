@@ -195,5 +195,22 @@ namespace MfaFactorManagement.Model.Factors
         {
             return Common.Factors.Fingerprint;
         }
+
+        public bool IsSuccessTipVisible { get { return true; } }
+
+        /// <summary>
+        /// The policy sets no enrollment parameters for this factor.
+        /// </summary>
+        public void SetFactorParametersFromDiscoveryAPI(FactorEnrollmentParameter[] parameters)
+        {
+        }
+
+        /// <summary>
+        /// Its enrollment is made in Windows' sign-in options, which exist from Windows 10 on.
+        /// </summary>
+        public System.Windows.Visibility DisplayWindowsSignonLink()
+        {
+            return Environment.OSVersion.Version.Major >= 10 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
+        }
     }
 }

@@ -18,21 +18,26 @@ namespace GALDEZO.MFA.Adapter
     {
         NOT_ALLOWED,
         NOT_RECOMMENDED,
-        ALLOWED
+        ALLOWED,
+        // The names the factor-management app (009) uses for these values.
+        UNKNOWN = NOT_ALLOWED, SHOW_UNSUPPORTED = NOT_RECOMMENDED, ALWAYS = ALLOWED, supported = ALLOWED, iPhoneEnrollmentAllowed_Allowed = ALLOWED
     }
 
     public enum BluetoothDeviceVendor
     {
         Unknown,
         Apple,
-        NonApple
+        NonApple,
+        Android = NonApple
     }
 
     public enum BluetoothDeviceType
     {
         Unknown,
         Normal,
-        LowEnergy
+        LowEnergy,
+        // 009's names: a phone app's secure link (and an iPhone) is BLE, other phones pair as classic devices.
+        iPhone = LowEnergy, SecureDevice = LowEnergy, BluetoothDeviceTypeBlueToothLowEnergy = LowEnergy, Android = Normal, UnsecureDevice = Normal
     }
 
     /// <summary>
@@ -85,7 +90,8 @@ namespace GALDEZO.MFA.Adapter
     {
         Unknown = -1,
         NotInstalled = 0,
-        Installed = 1
+        Installed = 1,
+        unknown = Unknown, error = NotInstalled, capable = Installed
     }
 
     public delegate void AbortedHandler();
@@ -108,6 +114,7 @@ namespace GALDEZO.MFA.Adapter
         Enrolled = 1, 
         Expired = 2, 
         Unsupported = 3, 
-        NeedsPrerequisite = 4
+        NeedsPrerequisite = 4,
+        InProgress = NeedsPrerequisite
     }
 }
