@@ -96,8 +96,9 @@ namespace Security.Tests
         /// (TranslateToMfaPolicy), the host sections, the signed TLV and the admin certificate.
         /// GetProfile signs through ncrypt.dll, which Mono lacks, so 001's signer writes the same layout.
         /// </summary>
-        XmlDocument WriteProfile(X509Certificate2 cert)
+        internal static XmlDocument WriteProfile(string folder, X509Certificate2 cert)
         {
+            MultyFactorAuthenticationPluginModel model = MultyFactorAuthenticationPluginModel.Instance;
             typeof(MultyFactorAuthenticationPluginModel).GetMethod("TranslateToMfaPolicy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(model, null);
             var profile = new MFAProfileModel();
             MFAPolicyNode node = profile.Management.ManagedElement.MFAPolicy;
@@ -120,7 +121,7 @@ namespace Security.Tests
             Action("WalkAwayLock").actionParams.WALTimeTolerance = "7";
             model.Telemetry = true;
             model.MFAModel.Version = 1234567;
-            XmlDocument profile = WriteProfile(cert);
+            XmlDocument profile = WriteProfile(folder, cert);
             string file = Path.Combine(folder, "profile.xml");
             profile.Save(file);
 

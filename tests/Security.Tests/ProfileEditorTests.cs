@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.Xml;
-using AuthenticateProfileEditor.Helper;
 using AuthenticateProfileEditor.Model;
 using ProfileEditorDLL.Models;
 using Xunit;
@@ -90,20 +88,15 @@ namespace Security.Tests
         [Fact]
         public void AProfileThePluginWroteOpensThroughTheEditorsCalls()
         {
-            // The profile as the plug-in's GetProfile writes it. GetProfile signs through ncrypt.dll,
-            // which Mono lacks, so 001's signer writes the same layout.
+            // The profile as the plug-in's GetProfile writes it (see AuthenticateProfileEditorTests.WriteProfile).
             var model = MultyFactorAuthenticationPluginModel.Instance;
-            X509Certificate2 cert = TestSupport.MakeCertificate(folder);
-            model.Policy.PolicyVersion = 4321;
-            var written = new MFAProfileModel();
-            MFAPolicyNode node = written.Management.ManagedElement.MFAPolicy;
-            node.HostPolicy.HostPolicySchema.Sections.Single(s => s.Name == "Telemetry").Settings[0].Value = "2";
-            node.FWPolicy.CompiledPolicy.Policy = Convert.ToBase64String(PolicyCompiler.SignPolicy.GetSignedPolicy(TLVPolicy.ToTLV(model.Policy), cert));
-            node.FWPolicy.AdministrativeCertificate.Certificate = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "cert.p7b")));
+            model.MFAModel.Version = 4321;
+            model.Telemetry = true;
+            XmlDocument written = AuthenticateProfileEditorTests.WriteProfile(folder, TestSupport.MakeCertificate(folder));
             // A thumbprint of no certificate: taking the signer builds a P7B, which Mono cannot export.
-            node.FWPolicy.AdministrativeCertificate.thumbprint = Convert.ToBase64String(new byte[20]);
+            written.SelectSingleNode("//AdministrativeCertificate/@thumbprint").Value = Convert.ToBase64String(new byte[20]);
             string file = Path.Combine(folder, "profile.xml");
-            Utils.Serialize(written.Management).Save(file);
+            written.Save(file);
             model.Policy.PolicyVersion = 0;
             model.Telemetry = false;
 
