@@ -12,7 +12,8 @@
        action <factor>[+<factor>...] <action name: rest of the line>   (one factor set)
        property <key> <value> <action name: rest of the line>
        parameter <factor> <key> <value>                                (enrollment parameter)
-       iphone <factor> <NOT_ALLOWED|NOT_RECOMMENDED|ALLOWED>            (Bluetooth factors)
+       iphone <factor> <NOT_ALLOWED|NOT_RECOMMENDED|ALLOWED>            (Bluetooth factors: the
+                                            EnrollmentValidity of an Apple phone; any other is ALLOWED)
    - the enrollments and unenrollments, kept in memory as they happen (per user SID and factor);
    - the Bluetooth devices in range, read afresh from the file named by BLUETOOTH_DEVICES_FILE
      (default bluetooth-devices.txt), shared with the Bluetooth pairing stand-ins: one device a
@@ -289,7 +290,7 @@ static int enroll_bluetooth(const char *sid, const char *factor, const char *add
     for (int i = 0; i < 6; i++)
         snprintf(colons + 3 * i, 4, i < 5 ? "%.2s:" : "%.2s", address + 2 * i);
     snprintf(properties, sizeof properties, "property\tBDAddress\t%s\nproperty\tPhone\t%s\nproperty\tEnrollmentValidity\t%s\n",
-             colons, w.vendor == 1 ? "iPhone" : "Other", validity[iphone_state(factor)]);
+             colons, w.vendor == 1 ? "iPhone" : "Other", w.vendor == 1 ? validity[iphone_state(factor)] : "ALLOWED");
     return enroll(sid, factor, properties);
 }
 

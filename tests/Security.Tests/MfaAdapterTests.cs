@@ -250,12 +250,13 @@ public class MfaAdapterTests : IDisposable
     {
         var ready = new ManualResetEventSlim();
         var refused = new ManualResetEventSlim();
-        int started = 0, finished = 0, refusedCode = 0;
+        var finished = new ManualResetEventSlim();
+        int started = 0, refusedCode = 0;
         using (var action = new EnrollPtdFactor(user, "PtdFactor_Decl"))
         {
             action.PtdReady += ready.Set;
             action.ExecutionStarted += () => started++;
-            action.ExecutionFinished += () => finished++;
+            action.ExecutionFinished += finished.Set;
             action.Ui.SetErrorMessageHandler((code, message) => { refusedCode = code; refused.Set(); });
             var result = action.ExecuteAsync();
             Assert.True(ready.Wait(10000));
@@ -284,8 +285,8 @@ public class MfaAdapterTests : IDisposable
             action.Ui.Submit();
             Assert.Equal(SuccessCode.OK, await result);
             Assert.False(action.Executing);
+            Assert.True(finished.Wait(10000));
             Assert.Equal(1, started);
-            Assert.Equal(1, finished);
         }
         Assert.True((await EnrollmentData("PtdFactor_Decl")).isEnrolled);
 
@@ -294,6 +295,75 @@ public class MfaAdapterTests : IDisposable
         {
             action.PtdReady += action.Abort;
             Assert.Equal(ErrorCode.FAIL, await action.ExecuteAsync());
+        }
+    }
+
+    /// <summary>A caller's UI thread: what is posted to it runs when the test pumps it.</summary>
+    sealed class QueueContext : SynchronizationContext
+    {
+        readonly System.Collections.Concurrent.BlockingCollection<System.Action> queue = new System.Collections.Concurrent.BlockingCollection<System.Action>();
+
+        public override void Post(SendOrPostCallback callback, object state) => queue.Add(() => callback(state));
+
+        public void RunUntil(Task task)
+        {
+            System.Action next;
+            while (!task.IsCompleted || queue.Count > 0)
+            {
+                if (queue.TryTake(out next, 100))
+                {
+                    next();
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void PtdActions_RaiseTheirEventsOnTheCallersContext()
+    {
+        var context = new QueueContext();
+        var previous = SynchronizationContext.Current;
+        int thread = Thread.CurrentThread.ManagedThreadId;
+        var seen = new System.Collections.Generic.List<string>();
+        Func<string, string> on = name => name + (Thread.CurrentThread.ManagedThreadId == thread ? "" : " elsewhere");
+        SynchronizationContext.SetSynchronizationContext(context);
+        try
+        {
+            using (var action = new EnrollPtdFactor(user, "PtdFactor_Decl"))
+            {
+                Action<int> enter = digits =>
+                {
+                    for (int x = 50; x < 100 * digits; x += 100)
+                    {
+                        action.Ui.MouseDown((ushort)x, 50);
+                        action.Ui.MouseUp((ushort)x, 50);
+                    }
+                    action.Ui.Submit();
+                };
+                action.PtdReady += () => { seen.Add(on("ready")); action.Ui.Create(IntPtr.Zero, 0, 0, 500, 200, new PtdAttributes()); enter(2); };
+                action.Ui.SetErrorMessageHandler((code, message) => { seen.Add(on("refused")); enter(4); });
+                action.ExecutionFinished += () => seen.Add(on("finished"));
+                Task<int> result = action.ExecuteAsync();
+                context.RunUntil(result);
+                Assert.Equal(SuccessCode.OK, result.Result);
+            }
+            Assert.Equal(new[] { "ready", "refused", "finished" }, seen);
+
+            // The secure Bluetooth enrollment hands its display over before the engine enrolls.
+            WriteDevices("paired");
+            seen.Clear();
+            using (var action = new EnrollBluetoothFactor(user, "SecureBT", new byte[] { 0x00, 0x1A, 0x7D, 0xDA, 0x71, 0x13 }, BluetoothDeviceType.LowEnergy))
+            {
+                action.PtdReady += () => seen.Add(on("ready"));
+                Task<int> result = action.ExecuteAsync();
+                context.RunUntil(result);
+                Assert.Equal(SuccessCode.OK, result.Result);
+            }
+            Assert.Equal(new[] { "ready" }, seen);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
         }
     }
 

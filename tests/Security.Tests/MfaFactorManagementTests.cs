@@ -132,5 +132,15 @@ namespace Security.Tests
             });
             Assert.Equal(new[] { "phone", "car" }, found.Select(d => d.name));
         }
+
+        // Help and the licence link: the files are beside the exe where ShowHelp and the EULA links look.
+        [Fact]
+        public void HelpAndLicenceShipBesideTheExe()
+        {
+            string folder = System.IO.Path.GetDirectoryName(typeof(ShowHelp).Assembly.Location);
+            byte[] help = System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, "en-US", "JalviNia_Help.chm"));
+            Assert.Equal("ITSF", System.Text.Encoding.ASCII.GetString(help, 0, 4));
+            Assert.Contains("<h1>Telemetry</h1>", System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "en-us", "TelemetryEula.html")));
+        }
     }
 }

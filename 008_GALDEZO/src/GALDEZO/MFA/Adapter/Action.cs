@@ -12,9 +12,28 @@ namespace GALDEZO.MFA.Adapter
     /// </summary>
     public abstract class Action : IDisposable
     {
+        private SynchronizationContext context;
+
         public Task<int> ExecuteAsync()
         {
+            this.context = SynchronizationContext.Current;
             return Task.Run(new Func<int>(this.Execute));
+        }
+
+        /// <summary>
+        /// Runs an event handler on the synchronization context ExecuteAsync was called on (the
+        /// caller's UI thread), directly where there is none.
+        /// </summary>
+        internal void Raise(System.Action handler)
+        {
+            if (this.context == null)
+            {
+                handler();
+            }
+            else
+            {
+                this.context.Post(state => handler(), null);
+            }
         }
 
         /// <summary>
@@ -65,7 +84,7 @@ namespace GALDEZO.MFA.Adapter
         internal override int Execute()
         {
             this.Executing = true;
-            this.ExecutionStarted?.Invoke();
+            this.Raise(() => this.ExecutionStarted?.Invoke());
             try
             {
                 return this.ExecutePtd();
@@ -73,8 +92,13 @@ namespace GALDEZO.MFA.Adapter
             finally
             {
                 this.Executing = false;
-                this.ExecutionFinished?.Invoke();
+                this.Raise(() => this.ExecutionFinished?.Invoke());
             }
+        }
+
+        internal void RaisePtdReady()
+        {
+            this.Raise(() => this.PtdReady?.Invoke());
         }
 
         internal virtual int ExecutePtd()
@@ -90,7 +114,7 @@ namespace GALDEZO.MFA.Adapter
         /// </summary>
         internal int WaitForEntry(params object[] request)
         {
-            this.PtdReady?.Invoke();
+            this.RaisePtdReady();
             while (WaitHandle.WaitAny(new WaitHandle[] { this.Ui.submitted, this.aborted }) == 0)
             {
                 string[][] reply;
@@ -99,7 +123,8 @@ namespace GALDEZO.MFA.Adapter
                 {
                     return hr;
                 }
-                this.Ui.ReportError(hr, Engine.Field(reply, "message", 1) ?? "");
+                string message = Engine.Field(reply, "message", 1) ?? "";
+                this.Raise(() => this.Ui.ReportError(hr, message));
             }
             return ErrorCode.FAIL;
         }

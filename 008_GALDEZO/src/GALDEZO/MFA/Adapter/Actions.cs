@@ -217,6 +217,7 @@ namespace GALDEZO.MFA.Adapter
         internal override int ExecutePtd()
         {
             string[][] reply;
+            this.RaisePtdReady();
             return Engine.Call(out reply, "enroll-bt", this.user.Value, this.factorName, BitConverter.ToString(this.address).Replace("-", ""), (int) Module1.btz(this.deviceType));
         }
     }
