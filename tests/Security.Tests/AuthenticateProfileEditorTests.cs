@@ -89,6 +89,14 @@ namespace Security.Tests
             Assert.Equal(string.Format(Resources.Error_NoFactorsForPolicyInstance, "OS Login"), Invalid());
             Enable("OSLogin", "PtdFactor", "PtdFactor");
             Assert.Equal(string.Format(Resources.Error_DuplicateFactorForPolicyInstance, "OS Login"), Invalid());
+
+            // The settings dialog's combinations: a second one with the same factors is refused.
+            PolicyModel osLogin = Action("OSLogin");
+            osLogin.Factors.RemoveAt(1);
+            var again = new FactorSetViewModel(osLogin.FactorsCustomRelation, model.Policy.PolicyDefinitions.Factors);
+            again.FactorsSet.Single(p => p.FactorDefinition.Name == "PtdFactor").IsEnable = true;
+            osLogin.FactorsCustomRelation.Add(again);
+            Assert.Equal(string.Format(Resources.Error_CustomConditionNotValid, "OS Login"), Invalid());
         }
 
         /// <summary>
