@@ -144,6 +144,13 @@ namespace AuthenticateProfileEditor.Helper
                 {
                     array[i] = value[(value.Length - 1) - i];
                 }
+                if ((value[0] & 0x80) != 0)
+                {
+                    for (int i = value.Length; i < 8; i++)
+                    {
+                        array[i] = 0xFF;
+                    }
+                }
             }
             return BitConverter.ToInt64(array, 0);
         }
