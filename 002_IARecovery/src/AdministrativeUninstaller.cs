@@ -239,7 +239,12 @@ namespace IA_Recovery
             // value, which must name an existing file.
             if (key.CompareTo("FILELOCALE") == 0)
             {
-                string locale = root.GetValue(key, "") as string;
+                string locale = "";
+                using (RegistryKey subKey = root.OpenSubKey(key))
+                {
+                    if (subKey != null)
+                        locale = subKey.GetValue("", "") as string;
+                }
 
                 if (string.IsNullOrEmpty(locale)
                     || !System.IO.File.Exists(locale))
