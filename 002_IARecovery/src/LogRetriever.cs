@@ -150,6 +150,7 @@ namespace IA_Recovery
             {
                 Thread.Sleep((int)1000);
             }
+            task.Wait();
         }
         [DllImport("msi.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern int MsiGetProductInfo(
@@ -721,14 +722,14 @@ namespace IA_Recovery
             checkToolProcessStartInfo.Arguments = CheckFlags.PreCheck + " " + CheckFlags.Silent;
             using(Process precheckProcess = Process.Start(checkToolProcessStartInfo))
             {
-                precheckProcess.WaitForExit();
                 precheckResult = precheckProcess.StandardOutput.ReadToEnd();
+                precheckProcess.WaitForExit();
             }
             checkToolProcessStartInfo.Arguments = CheckFlags.Factors + " " + CheckFlags.Verbose + " " + CheckFlags.Silent;
             using (Process factorsProcess = Process.Start(checkToolProcessStartInfo))
             {
-                factorsProcess.WaitForExit();
                 factorsResults = factorsProcess.StandardOutput.ReadToEnd();
+                factorsProcess.WaitForExit();
             }
             // The trailing empty entry adds a final blank line to CheckToolResults.log.
             var checkToolResultsLines = new List<string>
