@@ -82,13 +82,13 @@ namespace IA_Recovery
                     }
                     else if (args[0].Equals(START_DEBUG_LOGS_ARG, StringComparison.OrdinalIgnoreCase))
                     {
-                        // The return value is discarded, so a failed or non-elevated /StartDebug
-                        // still exits with 0; the same holds for /StopDebug and /ClearLogs.
-                        ProvokeStartDebugFlag();
+                        // /ClearLogs returns nothing, so a failed or non-elevated clear still
+                        // exits with 0.
+                        actionResult = ProvokeStartDebugFlag();
                     }
                     else if (args[0].Equals(STOP_DEBUG_LOGS_ARG, StringComparison.OrdinalIgnoreCase))
                     {
-                        ProvokeStopDebugFlag();
+                        actionResult = ProvokeStopDebugFlag();
                     }
 					else if (args[0].Equals(CLEAR_LOGS_ARG, StringComparison.OrdinalIgnoreCase))
                     {
