@@ -231,21 +231,23 @@ namespace BraneVio.Controls
             bool canStopShowing, BindingBase stopShowBinding, object dataContext, Action<bool?> replyCallback,
             bool canShowAsBalloon, bool setMainWindowAsOwner, params MessageBoxButtonDefinition[] definitions)
         {
+            bool replied = false;
+            Action<bool?> callback = replyCallback == null ? null : new Action<bool?>(r => { replied = true; replyCallback(r); });
             try
             {
                 // ensure that dispatcher thread is used.
                 if (Dispatcher.CurrentDispatcher != Application.Current.Dispatcher)
                 {
                     Application.Current.Dispatcher.Invoke(() => ShowMsgInThread(title, header, message, msgType,
-                        canStopShowing, stopShowBinding, dataContext, replyCallback, canShowAsBalloon, setMainWindowAsOwner, definitions));
+                        canStopShowing, stopShowBinding, dataContext, callback, canShowAsBalloon, setMainWindowAsOwner, definitions));
                 }
                 else
                 {
                     ShowMsgInThread(title, header, message, msgType, canStopShowing, stopShowBinding, dataContext,
-                        replyCallback, canShowAsBalloon, setMainWindowAsOwner, definitions);
+                        callback, canShowAsBalloon, setMainWindowAsOwner, definitions);
                 }
             }
-            catch
+            catch when (!replied)
             {
                 // in case the message box creation crashed, we use standard msg box to show the message anyway
                 MessageBoxImage image = MessageBoxImage.None;
@@ -268,6 +270,7 @@ namespace BraneVio.Controls
                         break;
                     case MessageBoxType.Warning:
                         image = MessageBoxImage.Exclamation;
+                        buttontype = definitions != null && definitions.Length > 1 ? MessageBoxButton.OKCancel : MessageBoxButton.OK;
                         break;
                     case MessageBoxType.Error:
                         image = MessageBoxImage.Hand;
@@ -386,6 +389,8 @@ namespace BraneVio.Controls
                 };
 
                 // use one event to handle the condition when the user does not close the balloon but closes the main window continually
+                appNotifyIcon.BalloonTipClicked -= OnBalloonClicked;
+                appNotifyIcon.BalloonTipClosed -= OnBalloonClosed;
                 appNotifyIcon.BalloonTipClicked += OnBalloonClicked;
                 // Both handlers are subscribed for each balloon and unsubscribed again in
                 // whichever handler runs. This stops a single icon from stacking duplicate
