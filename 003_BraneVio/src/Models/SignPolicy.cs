@@ -184,8 +184,20 @@ namespace BraneVio.Models
                 return header.Skip(2).ToArray();
             }
 
-            header[1] = 0x82;
-            return header.Skip(1).ToArray();
+            if (size < 0x10000)
+            {
+                header[1] = 0x82;
+                return header.Skip(1).ToArray();
+            }
+
+            if (size < 0x1000000)
+            {
+                header[0] = 0x83;
+                return header.ToArray();
+            }
+
+            header.Insert(0, 0x84);
+            return header.ToArray();
         }
         private static int GetASN1Length(List<byte> arr, ref int pos)
         {
