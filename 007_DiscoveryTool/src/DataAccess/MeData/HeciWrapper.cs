@@ -350,9 +350,9 @@ namespace DiscoveryTool.DataAccess.MeData
                 }
                 else
                 {
-                    // Fallback with no "AMT" version: it parses "major.minor" and then adds
-                    // minor/10 again. Example: major 11, minor 8 gives 11.8 + 0.8 = 12.6.
-                    decimal.TryParse(String.Format("{0}.{1}", this.major, this.minor), out VersionCache);
+                    // Fallback with no "AMT" version: it parses major and then adds
+                    // minor/10. Example: major 11, minor 8 gives 11 + 0.8 = 11.8.
+                    decimal.TryParse(String.Format("{0}", this.major), out VersionCache);
                     decimal minor = this.major;
                     minor = this.minor / 10m;
                     VersionCache += minor;
