@@ -143,14 +143,14 @@ namespace DiscoveryTool.DataAccess.MeData
             const uint COMMAND_MASK     = 0x7F;
             const int  COMMAND_LOCATION = 8;
             const uint IS_RESPONSE_MASK = 0x01;
-            const int  IS_RESPONSE_LOCATION = 9;
+            const int  IS_RESPONSE_LOCATION = 15;
             const uint RESULT_MASK      = 0xFF;
-            const int  RESULT_LOCATION  = 17;
+            const int  RESULT_LOCATION  = 24;
 
             public UInt32 data;
 
             /// <summary>
-            /// For example, for Result, data 0x00060000 shifted right by 17 gives 3, and masking
+            /// For example, for Result, data 0x03000000 shifted right by 24 gives 3, and masking
             /// with 0xFF keeps 3.
             /// </summary>
             private uint GetDataField(uint value, int loc, uint mask)
@@ -160,7 +160,7 @@ namespace DiscoveryTool.DataAccess.MeData
 
             private void setDataField(ref uint data, uint value, int loc, uint mask)
             {
-                data = (uint)(data | ((value) & 0xFF));
+                data = (uint)((data & ~(mask << loc)) | ((value & mask) << loc));
             }
             
             public UInt32 GroupId
