@@ -71,7 +71,7 @@ namespace DiscoveryTool.DataAccess
 
                 // Retrieve Fw Version Info
                 FwVersions = meiHandle.MkhiHeci.MKHI_GetVersion();
-                Messages.WriteDebugLine($"Firmware data: Maj: {FwVersions.OperationalFwVersion.Major}, Min: {FwVersions.OperationalFwVersion.Minor}, Rev: {FwVersions.OperationalFwVersion.Build}, Build: {FwVersions.OperationalFwVersion.Revision}");
+                Messages.WriteDebugLine($"Firmware data: Maj: {FwVersions.OperationalFwVersion?.Major}, Min: {FwVersions.OperationalFwVersion?.Minor}, Rev: {FwVersions.OperationalFwVersion?.Build}, Build: {FwVersions.OperationalFwVersion?.Revision}");
                 if (FwVersions.IsSPS)
                 {
                     FwPlatformType = PlatformType.SPS;
