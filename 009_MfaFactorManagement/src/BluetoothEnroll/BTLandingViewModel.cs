@@ -94,7 +94,12 @@ namespace MfaFactorManagement.BluetoothEnroll
             _model.PhoneType = type;
 
             if (type == BluetoothEnrollmentModel.DeviceType.iPhone)
-                _model.Factor.SecurityEnrollmentType = await getSupportedIPhoneEnrollmentType();
+            {
+                var enrollmentType = await getSupportedIPhoneEnrollmentType();
+                if (_model.PhoneType != type)
+                    return;
+                _model.Factor.SecurityEnrollmentType = enrollmentType;
+            }
             else
                 _model.Factor.SecurityEnrollmentType = SecurityEnrollmentType.Secure;
 
