@@ -141,6 +141,7 @@ namespace MfaFactorManagement.BluetoothEnroll
                     }
                 }
             }
+            try
             {
                 Diagnostics.Log("BTPairing", Diagnostics.Severity.INFO, $"Calling device search with engine name {Model.Factor.EngineName}");
                 using (GetBluetoothDevices action = new GetBluetoothDevices(WindowsIdentity.GetCurrent().User, Model.Factor.EngineName))
@@ -164,6 +165,11 @@ namespace MfaFactorManagement.BluetoothEnroll
                         CurrentSubVM = new DeviceSelectionViewModel(Model, devices, ChangeToPairing, ChangeToSearchFailed);
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                Diagnostics.Log("BTPairing", Diagnostics.Severity.FAILURE, "Error during device search: " + ex.Message);
+                CurrentSubVM = new BluetoothSearchFailedViewModel(startDeviceSearch);
             }
         }
 
