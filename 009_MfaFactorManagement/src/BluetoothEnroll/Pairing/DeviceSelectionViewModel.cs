@@ -55,10 +55,10 @@ namespace MfaFactorManagement.BluetoothEnroll.Pairing
             {
                 set
                 {
-                    // Notification is raised before the device value is stored, so a listener that
-                    // reads Paired at once still sees the old value.
-                    OnPropertyChanged("Paired");    // Inform ourself.
+                    // The device value is stored before notification, so a listener that
+                    // reads Paired at once sees the new value.
                     m_bd.is_paired = value;
+                    OnPropertyChanged("Paired");    // Inform ourself.
                 }
                 get
                 {
