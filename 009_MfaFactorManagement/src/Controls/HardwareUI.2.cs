@@ -322,8 +322,9 @@ namespace MfaFactorManagement.Controls
                 Win32.RECT rect = new Win32.RECT();
                 rect.left = 0;
                 rect.top = 0;
-                rect.bottom = (int)this.Height;
-                rect.right = (int)this.Width;
+                Int32Dimensions pixels = PixelDimensions;
+                rect.bottom = pixels.Height;
+                rect.right = pixels.Width;
 
                 Win32.SetBkColor(hdc, BackgroundColor);
                 Win32.ExtTextOutW(hdc, 0, 0, (uint)Win32.ETO_OPAQUE, ref rect, IntPtr.Zero, 0, IntPtr.Zero);
