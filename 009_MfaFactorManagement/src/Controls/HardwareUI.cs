@@ -282,8 +282,9 @@ namespace MfaFactorManagement.Controls
                 MfaFactorManagement.Native.Win32.RECT backgroundRect= new MfaFactorManagement.Native.Win32.RECT();
                 backgroundRect.left = 0;
                 backgroundRect.top = 0;
-                backgroundRect.bottom = (int)Height;
-                backgroundRect.right = (int)Width;
+                Int32Dimensions pixDim = PixelDimensions;
+                backgroundRect.bottom = pixDim.Height;
+                backgroundRect.right = pixDim.Width;
 
                 MfaFactorManagement.Native.Win32.SetBkColor(hdc, BackgroundColor);
                 // ExtTextOutW with ETO_OPAQUE and an empty string just fills backgroundRect with
