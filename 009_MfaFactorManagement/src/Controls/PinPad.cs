@@ -82,14 +82,14 @@ namespace MfaFactorManagement.Controls
                     Diagnostics.Log("PinPad", Diagnostics.Severity.INFO, "Entering timer, ErrorStatus: " + GetErrorStatus());
                     // Polls every 100 ms; the loop ends on any non-zero engine status or when the
                     // pad is hidden.
-                    while (GetErrorStatus() == SUCCESS && Visibility == Visibility.Visible)
+                    while (GetErrorStatus() == SUCCESS && Dispatcher.Invoke(() => Visibility == Visibility.Visible, System.Windows.Threading.DispatcherPriority.Normal))
                     {
                         Thread.Sleep(100);
                     }
                     Diagnostics.Log("PinPad", Diagnostics.Severity.INFO, "Exiting timer, ErrorStatus: " + GetErrorStatus());
                     // Only signals when the loop stopped on an engine status while still visible,
                     // not on a user-driven hide.
-                    if (Visibility == Visibility.Visible)
+                    if (Dispatcher.Invoke(() => Visibility == Visibility.Visible, System.Windows.Threading.DispatcherPriority.Normal))
                     {
                         Diagnostics.Log("PinPad", Diagnostics.Severity.INFO, "Signaling sleep event, ErrorStatus: " + GetErrorStatus());
                         Dispatcher.BeginInvoke((Action)(() => SignalSleepEvent()));
