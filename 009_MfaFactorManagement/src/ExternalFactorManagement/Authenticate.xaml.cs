@@ -36,6 +36,8 @@ namespace MfaFactorManagement.ExternalFactorManagement
         /// </summary>
         public async void OnLoaded(object s, RoutedEventArgs e)
         {
+            try
+            {
             // The main window handle is passed so the engine can parent its authentication UI. The
             // action object is disposed once the result has been evaluated.
             using (var pfu = new ProofedUnenrollFactor(System.Security.Principal.WindowsIdentity.GetCurrent().User, _factorModel.EngineName(), new UiContext
@@ -47,6 +49,12 @@ namespace MfaFactorManagement.ExternalFactorManagement
                 Diagnostics.Log("ExternalFactorManagement", Diagnostics.Severity.DEBUG, "About to perform the engine action ProofeddUnenrollUser");
                 var result = await pfu.ExecuteAsync();
                 EvaluateResult(result);
+            }
+            }
+            catch (Exception ex)
+            {
+                Diagnostics.Log("ExternalFactorManagement", Diagnostics.Severity.FAILURE, _factorModel.EngineName() + " unenrollment threw: " + ex);
+                EvaluateResult(ex.HResult);
             }
         }
 
