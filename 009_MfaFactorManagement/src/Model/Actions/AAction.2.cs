@@ -138,11 +138,16 @@ namespace MfaFactorManagement.Model.Actions
         /// <returns></returns>
         private async Task<int> CompletelyEnrolledFactorSetCount(PolicyActionFactorsData policyActionFactorsData)
         {
+            return (await CompletelyEnrolledFactorSetCount(policyActionFactorsData.sets));
+        }
+
+        private async Task<int> CompletelyEnrolledFactorSetCount(string[][] sets)
+        {
             int count = 0;
 
             // A set counts only if every factor in it is known to DiscoveryApi and enrolled. An
             // empty set counts as complete.
-            foreach (string[] fs in policyActionFactorsData.sets)
+            foreach (string[] fs in sets)
             {
                 bool setComplete = true;
 
@@ -236,7 +241,7 @@ namespace MfaFactorManagement.Model.Actions
                 String.Format("{0} action {1} factor sets", EngineName, hasFactorSets ? "HAS" : "DOES NOT HAVE"));
 
             /* Number of complete and implemented (known) enrolled factors in all factor sets */
-            int completelyEnrolledFactorSetCount = await CompletelyEnrolledFactorSetCount(policyActionFactorsData);
+            int completelyEnrolledFactorSetCount = await CompletelyEnrolledFactorSetCount(sets);
             Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO,
                 String.Format("{0} completely enrolled factor set{1} for action {2}",
                     completelyEnrolledFactorSetCount, completelyEnrolledFactorSetCount == 1 ? "" : "s",
