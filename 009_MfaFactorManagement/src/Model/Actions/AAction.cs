@@ -264,8 +264,8 @@ namespace MfaFactorManagement.Model.Actions
             }
             Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO, string.Format("{0} action {1} factor sets", EngineName, (hasSets ? "HAS" : "DOES NOT HAVE")));
 
-            // Counted over the sets as discovery returned them, before the soft/secure filtering.
-            int completelyEnrolledSetCount = await CompletelyEnrolledFactorSetCount(policyActionFactorsData);
+            // Counted over the sets left after the soft/secure filtering.
+            int completelyEnrolledSetCount = await CompletelyEnrolledFactorSetCount(factorsSets);
             Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO, string.Format("{0} completely enrolled factor set{1} for action {2}", completelyEnrolledSetCount, completelyEnrolledSetCount == 1 ? "" : "s", EngineName));
             Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO, string.Format("{0} factor set{1} for action {2}", factorsSets.Length, factorsSets.Length == 1 ? "" : "s", EngineName));
 
@@ -327,10 +327,18 @@ namespace MfaFactorManagement.Model.Actions
         /// </summary>
         private async Task<int> CompletelyEnrolledFactorSetCount(GALDEZO.MFA.Adapter.PolicyActionFactorsData policyActionFactorsData)
         {
+            return await CompletelyEnrolledFactorSetCount(policyActionFactorsData.sets);
+        }
+
+        /// <summary>
+        /// Count the number of the given factor sets completely enrolled.
+        /// </summary>
+        private async Task<int> CompletelyEnrolledFactorSetCount(string[][] sets)
+        {
             // A set counts only when every factor in it is known to discovery and enrolled. An
             // empty set counts as complete.
             int count = 0;
-            foreach (string[] factorSet in policyActionFactorsData.sets)
+            foreach (string[] factorSet in sets)
             {
                 bool setComplete = true;
                 foreach (string factor in factorSet)
