@@ -29,6 +29,7 @@ namespace MfaFactorManagement.Model
 
         private Dictionary<string, AFactor> FactorCache { get; set; }
         private Dictionary<string, AAction> ActionCache { get; set; }
+        private volatile bool _populated;
 
         public static DiscoveryApi GetInstance()
         {
@@ -42,7 +43,7 @@ namespace MfaFactorManagement.Model
         {
             // Returns null both before population and for a name that is not cached. Once
             // populated, factorName must not be null, because Dictionary throws on a null key.
-            if (FactorCache == null) return null;
+            if (!_populated) return null;
 
             AFactor factor;
             FactorCache.TryGetValue(factorName, out factor);
@@ -198,9 +199,9 @@ namespace MfaFactorManagement.Model
 
         public async Task PopulateFactorsAndActions()
         {
-            // The cache is read before the semaphore is taken. Once FactorCache exists, later
+            // The flag is read before the semaphore is taken. Once population has completed, later
             // calls return at once and do not query the adapter again.
-            if (FactorCache != null)
+            if (_populated)
             {
                 Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO, "FactorsData is already populated.");
                 return;
@@ -209,16 +210,24 @@ namespace MfaFactorManagement.Model
             await _populateFactorDataSemaphore.WaitAsync();
             try
             {
+                if (_populated) return;
                 Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO, "FactorsData needs populating...");
                 FactorCache = new Dictionary<string, AFactor>();
                 ActionCache = new Dictionary<string, AAction>();
                 await GetFactorsFromAdapter();
                 Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO, String.Format("Populated property with {0} element{1}", FactorCache.Count, FactorCache.Count == 1 ? "" : "s"));
+                _populated = true;
+            }
+            catch
+            {
+                FactorCache = null;
+                ActionCache = null;
+                throw;
             }
             finally
             {
                 // The semaphore is released in finally, so a throwing adapter call does not block
-                // later callers. A failed call still leaves the caches assigned.
+                // later callers. A failed call leaves the caches unassigned.
                 _populateFactorDataSemaphore.Release();
             }
         }
@@ -343,12 +352,20 @@ namespace MfaFactorManagement.Model
 
                         return factorEnrollmentData;
                     }
+                    catch (FactorStatusException)
+                    {
+                        throw;
+                    }
                     catch (Exception e)
                     {
                         Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.FAILURE, String.Format("Exception: When calling GetFactorEnrollmentDataFromAdapter(), the adapter threw an error. Error Message: {0}", e.Message));
                         return null;
                     }
                 }
+            }
+            catch (FactorStatusException)
+            {
+                throw;
             }
             catch (Exception e)
             {
@@ -412,12 +429,20 @@ namespace MfaFactorManagement.Model
 
                         return enrollmentParameters;
                     }
+                    catch (FactorStatusException)
+                    {
+                        throw;
+                    }
                     catch (Exception e)
                     {
                         Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.FAILURE, String.Format("Exception: When calling GetFactorEnrollmentParametersFromAdapter(), the adapter threw an error. Error Message: {0}", e.Message));
                         return null;
                     }
                 }
+            }
+            catch (FactorStatusException)
+            {
+                throw;
             }
             catch (Exception e)
             {
