@@ -529,15 +529,15 @@ namespace MfaFactorManagement.Model
         /// </summary>
         public async Task PopulateFactorsAndActions()
         {
-            if (FactorCache != null)
-            {
-                Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO,
-                                "FactorsData is already populated.");
-                return;
-            }
             await _populateFactorDataSemaphore.WaitAsync();
             try
             {
+                if (FactorCache != null)
+                {
+                    Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO,
+                                    "FactorsData is already populated.");
+                    return;
+                }
                 Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO,
                                 "FactorsData needs populating...");
 
@@ -553,6 +553,11 @@ namespace MfaFactorManagement.Model
 
                 Diagnostics.Log("DiscoveryApi", Diagnostics.Severity.INFO,
                                 $"Populated property with {FactorCache.Count} element{(FactorCache.Count == 1 ? "" : "s")}");
+            }
+            catch
+            {
+                FactorCache = null;
+                throw;
             }
             finally
             {
