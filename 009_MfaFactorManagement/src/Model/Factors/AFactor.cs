@@ -86,7 +86,7 @@ namespace MfaFactorManagement.Model.Factors
             // Goes through the cached fetch, so the same answer comes back until
             // ClearFactorEnrollmentData runs.
             FactorEnrollmentData data = await FactorEnrollmentData();
-            return data.isEnrolled;
+            return data != null && data.isEnrolled;
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace MfaFactorManagement.Model.Factors
         /// <returns>FactorEnrollmentData</returns>
         public async Task<FactorEnrollmentData> FactorEnrollmentData()
         {
-            _Semaphore.Wait();
+            await _Semaphore.WaitAsync();
             try
             {
                 // Fetched at most once until cleared. The lock is held across the await, so
@@ -187,7 +187,7 @@ namespace MfaFactorManagement.Model.Factors
         /// </summary>
         public async Task<FactorEnrollmentParameter[]> FactorEnrollmentParameters()
         {
-            _Semaphore.Wait();
+            await _Semaphore.WaitAsync();
             try
             {
                 if (_factorEnrollmentParameters == null)
