@@ -189,8 +189,16 @@ namespace MfaFactorManagement.Native
 		/// On success UnitSchemaArray points to UnitCount entries allocated by the framework, to be
 		/// released with WinBioFree.
 		/// </summary>
+		public static uint WinBioEnumBiometricUnits(WINBIO_BIOMETRIC_TYPE Factor, ref IntPtr UnitSchemaArray, ref int UnitCount)
+		{
+			IntPtr count = new IntPtr(UnitCount);
+			uint result = WinBioEnumBiometricUnitsNative(Factor, ref UnitSchemaArray, ref count);
+			UnitCount = (int)count.ToInt64();
+			return result;
+		}
+
 		[DllImport("Winbio.dll", EntryPoint = "WinBioEnumBiometricUnits", CharSet = CharSet.Auto, SetLastError = true)]
-		public static extern uint WinBioEnumBiometricUnits(WINBIO_BIOMETRIC_TYPE Factor, ref IntPtr UnitSchemaArray, ref int UnitCount);
+		private static extern uint WinBioEnumBiometricUnitsNative(WINBIO_BIOMETRIC_TYPE Factor, ref IntPtr UnitSchemaArray, ref IntPtr UnitCount);
 
 		[DllImport("Winbio.dll", EntryPoint = "WinBioCancel", CharSet = CharSet.Auto, SetLastError = true)]
 		public static extern uint WinBioCancel(IntPtr SessionHandle);
