@@ -145,7 +145,8 @@ namespace AuthenticateProfileEditor.Helper
                                 status = ConfigurationFileLoadStatus.OK;
                                 break;
                             case X509ChainStatusFlags.NotTimeValid:
-                                status = ConfigurationFileLoadStatus.CertExpired;
+                                if (status == ConfigurationFileLoadStatus.OK)
+                                    status = ConfigurationFileLoadStatus.CertExpired;
                                 break;
                             case X509ChainStatusFlags.UntrustedRoot:
                                 status = ConfigurationFileLoadStatus.UntrustedRoot;
@@ -179,7 +180,8 @@ namespace AuthenticateProfileEditor.Helper
                                                 status = ConfigurationFileLoadStatus.OK;
                                                 break;
                                             case X509ChainStatusFlags.NotTimeValid:
-                                                status = ConfigurationFileLoadStatus.CertExpired;
+                                                if (status == ConfigurationFileLoadStatus.OK)
+                                                    status = ConfigurationFileLoadStatus.CertExpired;
                                                 break;
                                             case X509ChainStatusFlags.UntrustedRoot:
                                                 status = ConfigurationFileLoadStatus.UntrustedRoot;
