@@ -200,6 +200,16 @@ namespace AuthenticateProfileEditor.Helper
                 Trace.WriteLine(xex);
                 ConfigurationFileLoadStatus = ConfigurationFileLoadStatus.BadSignature;
             }
+            catch (FormatException fex)
+            {
+                Trace.WriteLine(fex);
+                ConfigurationFileLoadStatus = ConfigurationFileLoadStatus.BadSignature;
+            }
+            catch (CryptographicException cex)
+            {
+                Trace.WriteLine(cex);
+                ConfigurationFileLoadStatus = ConfigurationFileLoadStatus.BadSignature;
+            }
         }
 
         /// <summary>
