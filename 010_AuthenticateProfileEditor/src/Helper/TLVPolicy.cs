@@ -138,7 +138,7 @@ namespace AuthenticateProfileEditor.Helper
                         // minutes, so 3600 becomes 60 and 90 becomes 1 because integer division
                         // drops the remainder. The tag is only written while certificate
                         // management is on, so reading it switches management back on.
-                        result.certParams.AuthenticateCacheTimeValue = (short)(TlvDictionary.convertToInt16(tv.Value) / 60);
+                        result.certParams.AuthenticateCacheTimeValue = (short)(TlvDictionary.convertToInt(tv.Value) / 60);
                         result.certParams.ActionCertificateManagement = true; 
                         break;
                     case ACTION_DEFINITION_CERTIFICATE_TEMPLATE_NAME:
@@ -594,10 +594,11 @@ namespace AuthenticateProfileEditor.Helper
                 {
                     var ctr = 0;
                     var baseName = decl.SmartCardParameterInstances.SmartCardOids.Name;
+                    var baseValue = decl.SmartCardParameterInstances.SmartCardOids.Value;
                     // A comma-separated OID list is written as one parameter per OID. For "a,b",
                     // the entries are named base0 and base1, and each value is passed through the
                     // OID-to-bytes converter.
-                    foreach (var oidVal in decl.SmartCardParameterInstances.SmartCardOids.Value.Split(','))
+                    foreach (var oidVal in baseValue.Split(','))
                     {
                         decl.SmartCardParameterInstances.SmartCardOids.Name = baseName + ctr;
                         decl.SmartCardParameterInstances.SmartCardOids.Value = OidBytesToStringConverter.ConvertOidToBytesAsString(oidVal);
@@ -605,6 +606,7 @@ namespace AuthenticateProfileEditor.Helper
                         ctr++;
                     }
                     decl.SmartCardParameterInstances.SmartCardOids.Name = baseName;
+                    decl.SmartCardParameterInstances.SmartCardOids.Value = baseValue;
                 }
                 var certNameCounter = 0;
                 foreach (var smartCardCert in decl.SmartCardParameterInstances.SmartCardCertificates)
@@ -672,6 +674,10 @@ namespace AuthenticateProfileEditor.Helper
 
             tlv.AddToDictionary(FACTOR_INSTANCE_NAME, inst.Name);
             tlv.AddToDictionary(FACTOR_INSTANCE_CONDITION, inst.IsCondition);
+            foreach (var instParam in inst.Params ?? Enumerable.Empty<ParameterInstance>())
+            {
+                tlv.AddToDictionary(FACTOR_INSTANCE_PARAMS, ToTLV(instParam));
+            }
 
             return tlv.Dictionary;
         }
