@@ -119,7 +119,7 @@ namespace AuthenticateProfileEditor.Model
                 try
                 {
                     MFAConfigurationFiles factors;
-                    using (Stream stream = new FileStream(configFile, FileMode.Open))
+                    using (Stream stream = new FileStream(configFile, FileMode.Open, FileAccess.Read))
                     {
                         factors = LoadConfiguration(stream, true);
                     }
