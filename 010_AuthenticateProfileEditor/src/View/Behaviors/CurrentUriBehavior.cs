@@ -19,12 +19,13 @@ namespace AuthenticateProfileEditor.View.Behaviors
         #region Set and Get
         public static string GetCurrentUri(WebBrowser wBrowser)
         {
-            return (string) wBrowser.GetValue(CurrentUriProperty);
+            var uri = (Uri) wBrowser.GetValue(CurrentUriProperty);
+            return uri == null ? null : uri.OriginalString;
         }
 
         public static void SetCurrentUri(WebBrowser wBrowser, string url)
         {
-            wBrowser.SetValue(CurrentUriProperty, url);
+            wBrowser.SetValue(CurrentUriProperty, url == null ? null : new Uri(url, UriKind.RelativeOrAbsolute));
         }
         #endregion
 
