@@ -324,8 +324,11 @@ namespace AuthenticateProfileEditor.ViewModel
 
                     case "Boolean":
                         break;
-                    // Level3 and any other type that is not listed fall through to this case, so
-                    // they always report an error.
+
+                    case "Level3":
+                        break;
+                    // Any other type that is not listed falls through to this case, so it
+                    // always reports an error.
                     default:
                         Error = string.Format("The type {0} is not supported ", targetType);
                         break;
