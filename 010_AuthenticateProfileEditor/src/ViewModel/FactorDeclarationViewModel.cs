@@ -299,7 +299,7 @@ namespace AuthenticateProfileEditor.ViewModel
         {
             get
             {
-                return factorModel.FactorDef.Name;
+                return factorModel.Name;
             }
             set
             {
@@ -384,7 +384,7 @@ namespace AuthenticateProfileEditor.ViewModel
                                     // Validate certificate
                                     try
                                     {
-                                        fs = new FileStream(fileDialog.FileName, FileMode.Open);
+                                        fs = new FileStream(fileDialog.FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                                         fs.Position = 0;
                                         // The thumbprint is the SHA-256 of the file bytes in
                                         // lowercase hex. For example, 32 hash bytes give 64
