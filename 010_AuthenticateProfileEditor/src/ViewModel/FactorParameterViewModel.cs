@@ -171,6 +171,7 @@ namespace AuthenticateProfileEditor.ViewModel
                         break;
                     case "NullableValue":
                     case "Boolean":
+                    case "Level3":
                         break;
                     // Any type without a case here always reports an error.
                     default:
