@@ -96,6 +96,7 @@ namespace ProfileEditorDLL.Models
         }
 
         private ObservableCollection<RecentFile> _recentFileList;
+        [DataMember]
         public ObservableCollection<RecentFile> RecentFilesList
         {
             get { return _recentFileList; }
