@@ -176,6 +176,10 @@ namespace ProfileEditorDLL.ViewModels
                 {
                     // Unsaved changes are offered for saving first. Canceled or Error stops here,
                     // before the file dialog appears.
+                    if (SelectedPlugin == null)
+                    {
+                        return;
+                    }
                     var result = SelectedPlugin.SaveIfNeeded();
                     if (result == PluginEditorViewModel.SaveResult.Canceled || result == PluginEditorViewModel.SaveResult.Error)
                     {
@@ -215,7 +219,7 @@ namespace ProfileEditorDLL.ViewModels
             {
                 return new RelayCommand(x =>
                 {
-                    var result = SelectedPlugin.SaveIfNeeded();
+                    var result = SelectedPlugin?.SaveIfNeeded();
                     // Only Canceled keeps the application running. A save Error still lets
                     // shutdown proceed.
                     if (result != PluginEditorViewModel.SaveResult.Canceled)
