@@ -15,11 +15,12 @@ namespace ProfileEditorDLL.Views.Behaviors
             new PropertyMetadata(OnPropertyChanged));
 
         public static string GetCurrentUri(WebBrowser wBrowser) {
-            return (string)wBrowser.GetValue(CurrentUriProperty);
+            var uri = wBrowser.GetValue(CurrentUriProperty) as Uri;
+            return uri != null ? uri.OriginalString : null;
         }
 
         public static void SetCurrentUri(WebBrowser wBrowser, string url) {
-            wBrowser.SetValue(CurrentUriProperty, url);
+            wBrowser.SetValue(CurrentUriProperty, url != null ? new Uri(url, UriKind.RelativeOrAbsolute) : null);
         }
 
         #endregion
