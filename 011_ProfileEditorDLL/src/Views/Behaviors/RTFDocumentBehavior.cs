@@ -36,6 +36,10 @@ namespace ProfileEditorDLL.Views.Behaviors
 
             if (rtb != null) {
                 TextRange range = new TextRange(rtb.Document.ContentStart, (rtb.Document.ContentEnd));
+                if (e.NewValue == null) {
+                    range.Text = string.Empty;
+                    return;
+                }
                 using (var stream = GenerateStreamFromString(e.NewValue.ToString())) {
                     range.Load(stream, DataFormats.Rtf);
                 }
