@@ -481,6 +481,9 @@ namespace SmartCardTasks {
                 if (rkOE != null) {
                     rkOE.DeleteValue("RequestContainerName", false);
                     rkOE.DeleteValue("RequestTemplateName", false);
+                    rkOE.DeleteValue("request_id", false);
+                    rkOE.DeleteValue("ca_url", false);
+                    rkOE.DeleteValue("ProviderName", false);
                 }
                 // A blocked authentication is turned into a message naming the action instead of
                 // the raw exception text.
