@@ -585,6 +585,10 @@ namespace SmartCardTasks
 
                     if (!CryptAcquireContext(ref hProv, name, provider_name, PROV_RSA_FULL,  CRYPT_SILENT))
                     {
+                        if (DeleteCngContainer(name, provider_name))
+                        {
+                            return;
+                        }
                         writeLog("delete Container was not found");
 
                         return;
@@ -608,6 +612,26 @@ namespace SmartCardTasks
                 writeLog(e.StackTrace);
             }
 
+        }
+
+        private static bool DeleteCngContainer(string name, string provider_name)
+        {
+            try
+            {
+                System.Security.Cryptography.CngProvider provider = new System.Security.Cryptography.CngProvider(provider_name);
+                if (!System.Security.Cryptography.CngKey.Exists(name, provider, System.Security.Cryptography.CngKeyOpenOptions.Silent))
+                {
+                    return false;
+                }
+                System.Security.Cryptography.CngKey.Open(name, provider, System.Security.Cryptography.CngKeyOpenOptions.Silent).Delete();
+                writeLog("delete Container success");
+                return true;
+            }
+            catch (Exception e)
+            {
+                writeLog("delete Container by key storage provider fail " + e.Message);
+                return false;
+            }
         }
 
         /// <summary>
