@@ -201,8 +201,20 @@ namespace PolicyCompiler
                 return listByte.Skip(2).ToArray();
             }
 
-            listByte[1] = 0x82;
-            return listByte.Skip(1).ToArray();
+            if (size < 0x10000)
+            {
+                listByte[1] = 0x82;
+                return listByte.Skip(1).ToArray();
+            }
+
+            if (size < 0x1000000)
+            {
+                listByte[0] = 0x83;
+                return listByte.ToArray();
+            }
+
+            listByte.Insert(0, 0x84);
+            return listByte.ToArray();
         }
 
         private static int GetASN1Length(List<Byte> arr, ref int pos)
