@@ -53,9 +53,9 @@ namespace MfaFactorManagement.Model.Factors
         /// <returns></returns>
         public async Task<bool> IsFactorEnrolled()
         {
-            // A null enrollment result would throw here; GetEnrollmentState handles null
-            // explicitly.
-            return (await FactorEnrollmentData()).isEnrolled;
+            // A null enrollment result counts as not enrolled, as GetEnrollmentState handles null.
+            FactorEnrollmentData data = await FactorEnrollmentData();
+            return data != null && data.isEnrolled;
         }
 
         public async Task<iPhoneEnrollmentAllowed> GetEnrollmentState()
@@ -124,7 +124,7 @@ namespace MfaFactorManagement.Model.Factors
         public async Task<FactorEnrollmentData> FactorEnrollmentData()
         {
             FactorEnrollmentData rval = null;
-            _Semaphore.Wait();
+            await _Semaphore.WaitAsync();
             try
             {
                 if (_FactorEnrollmentData == null)
