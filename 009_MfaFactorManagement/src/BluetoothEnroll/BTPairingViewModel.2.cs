@@ -117,6 +117,8 @@ namespace MfaFactorManagement.BluetoothEnroll
                 b = null;
             }
 
+            try
+            {
             Diagnostics.Log("BTPairing", Common.Diagnostics.Severity.INFO, string.Format("Calling device search with engine name {0}", Model.Factor.EngineName));
             using (var search = new GetBluetoothDevices(WindowsIdentity.GetCurrent().User, Model.Factor.EngineName))
             {
@@ -134,6 +136,12 @@ namespace MfaFactorManagement.BluetoothEnroll
                 {
                     CurrentSubVM = new DeviceSelectionViewModel(Model, q, ChangeToPairing, ChangeToSearchFailed);
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Diagnostics.Log("BTPairing", Common.Diagnostics.Severity.FAILURE, "Error during device search: " + ex.Message);
+                CurrentSubVM = new BluetoothSearchFailedViewModel(startDeviceSearch);
             }
         }
 
