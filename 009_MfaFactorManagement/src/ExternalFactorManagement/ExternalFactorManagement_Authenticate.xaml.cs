@@ -43,6 +43,8 @@ namespace MfaFactorManagement.ExternalFactorManagement
 
             Diagnostics.Log("ExternalFactorManagement", Diagnostics.Severity.DEBUG, "About to perform the engine action ProofeddUnenrollUser");
 
+            try
+            {
             // The unenroll object is disposed only after EvaluateResult has navigated, since both
             // happen inside the using block.
             using (ProofedUnenrollFactor Unenroll = new ProofedUnenrollFactor(WindowsIdentity.GetCurrent().User, _factorModel.EngineName(), uiContext))
@@ -54,6 +56,13 @@ namespace MfaFactorManagement.ExternalFactorManagement
                 Application.Current.MainWindow.IsEnabled = true;
 
                 EvaluateResult(result);
+            }
+            }
+            catch (Exception ex)
+            {
+                Application.Current.MainWindow.IsEnabled = true;
+                Diagnostics.Log("ExternalFactorManagement", Diagnostics.Severity.FAILURE, "Unenrollment threw: " + ex);
+                EvaluateResult(ex.HResult);
             }
            
         }
