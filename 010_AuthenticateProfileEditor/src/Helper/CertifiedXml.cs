@@ -229,7 +229,7 @@ namespace AuthenticateProfileEditor.Helper
             }
             catch (FormatException)
             {
-                throw new Exception("Invalid public key supplied");
+                return ConfigurationFileLoadStatus.BadSignature;
             }
 
             ConfigurationFileLoadStatus status;
