@@ -129,6 +129,8 @@ namespace Security.Tests
             Action("WalkAwayLock").actionParams.WALTimeTolerance = "7";
             model.Telemetry = true;
             model.MFAModel.Version = 1234567;
+            // VPN Login has certificate management on; 600 minutes is past a 16-bit count of seconds.
+            Action("VPNLogin").certParams.AuthenticateCacheTimeValue = 600;
             XmlDocument profile = WriteProfile(folder, cert);
             string file = Path.Combine(folder, "profile.xml");
             profile.Save(file);
@@ -141,6 +143,7 @@ namespace Security.Tests
             byte[] policy = AttestationCommandHelper.ConvertSpolToPolicy(AttestationCommandHelper.GetSPolFromXmlPolicy(file));
             Assert.Equal(TLVPolicy.ToTLV(model.Policy), policy);
             Assert.Equal(1234567u, AttestationCommandHelper.GetPolicyVersionFromPolicy(policy));
+            Assert.Equal(600, TLVPolicy.FromTLV(policy).PolicyDefinitions.Actions.Single(a => a.Name == "VPNLogin").certParams.AuthenticateCacheTimeValue);
             var key = new TlvDictionary();
             key.AddToDictionary(31520, ((RSA)cert.PublicKey.Key).ExportParameters(false).Modulus);
             key.AddToDictionary(31521, new byte[] { 0, 1, 0, 1 });
@@ -189,10 +192,14 @@ namespace Security.Tests
                 "<action Name=\"OSLogin\" Id=\"1.2.840.113741.5.6.7.1\" DisplayName=\"Another OS Login\" />" +
                 "</actions></configuration></signed>");
             File.WriteAllText(Path.Combine(addOns, "empty-actions.config"), "<configuration />");
+            // Another reader holds the file open for reading only, as in a folder the user cannot write to.
             try
             {
-                model.ActionErrors.Clear();
-                model.LoadActions();
+                using (new FileStream(Path.Combine(addOns, "disk-actions.config"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    model.ActionErrors.Clear();
+                    model.LoadActions();
+                }
             }
             finally
             {

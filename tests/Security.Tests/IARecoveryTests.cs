@@ -84,6 +84,8 @@ public class IARecoveryTests
                 // Windows Installer (the msi.dll stand-in) knows no installed client.
                 Assert.Contains("JalviNia installed version: IA Client not installed.", new StreamReader(archive.GetEntry("InternalLog.log").Open()).ReadToEnd());
             }
+            // A collector that fails is reported to the caller.
+            Assert.Throws<AggregateException>(() => retriever.RunAsyncMethod(() => throw new IOException("event log not written"), "CreateEventLog"));
         }
         finally
         {
