@@ -252,8 +252,8 @@ Flags:
                 TlvDictionary pubKeyDict = new TlvDictionary();
                 // The casts to short mean the lengths must fit in 16 bits. A 2048-bit modulus is
                 // 256 bytes.
-                pubKeyDict.AddToDictionary((short)31520, (short)modulus.Length, modulus);
-                pubKeyDict.AddToDictionary((short)31521, (short)pubExp.Length, pubExp);
+                pubKeyDict.AddToDictionary(31520, (short)modulus.Length, modulus);
+                pubKeyDict.AddToDictionary(31521, (short)pubExp.Length, pubExp);
 
                 byte[] pubKey = pubKeyDict.Dictionary;
 

@@ -92,8 +92,8 @@ Flags:
             TlvDictionary BaseRequestDict = new TlvDictionary();
             // Request layout: a root version of 1 under tag 31983 and the nonce under tag 31746.
             byte[] rootVersion = TlvDictionary.convertToByteArray(1);
-            BaseRequestDict.AddToDictionary((short)31983, (short)rootVersion.Length, rootVersion);
-            BaseRequestDict.AddToDictionary((short)31746, (short)Nonce.Length, Nonce);
+            BaseRequestDict.AddToDictionary(TlvAttestationTags.Version, (short)rootVersion.Length, rootVersion);
+            BaseRequestDict.AddToDictionary(TlvAttestationTags.Nonce, (short)Nonce.Length, Nonce);
 
             uint Size = 0;
             // Size query: a null buffer is expected to return INSUFFICIENT_BUFFER_SIZE together
