@@ -27,7 +27,7 @@ namespace IA_Recovery
 
             // A single controller is shared by the stop and the start, so the start sees the
             // status left by the stop.
-            using (ServiceController service = new ServiceController(serviceName as string))
+            using (ServiceController service = new ServiceController(serviceName))
             {
                 log += StopService(service);
                 log += StartService(service);
@@ -197,7 +197,7 @@ namespace IA_Recovery
         {
             string log = string.Empty;
 
-            using (ServiceController service = new ServiceController(serviceName as string))
+            using (ServiceController service = new ServiceController(serviceName))
             {
 
                 log += StopService(service);
@@ -213,7 +213,7 @@ namespace IA_Recovery
         {
             string log = string.Empty;
 
-            using (ServiceController service = new ServiceController(serviceName as string))
+            using (ServiceController service = new ServiceController(serviceName))
             {
 
                 log += StartService(service);

@@ -144,11 +144,10 @@ namespace IA_Recovery
         /// </summary>
         public void RunAsyncMethod(Action method, String methodName)
         {
-            DateTime startTime = DateTime.Now;
             Task task = Task.Factory.StartNew(() => method());
             while (!task.IsCompleted)
             {
-                Thread.Sleep((int)1000);
+                Thread.Sleep(1000);
             }
             task.Wait();
         }
@@ -471,15 +470,15 @@ namespace IA_Recovery
             // 39 characters hold a 38-character braced product-code GUID plus the terminating
             // null. Index 0 takes the first product related to the upgrade code, and a return of 0
             // means one was found.
-            StringBuilder stringBuilder1 = new StringBuilder(39);
-            if (MsiEnumRelatedProducts(UpgradeCode, 0, 0, stringBuilder1) == 0U)
+            StringBuilder productCode = new StringBuilder(39);
+            if (MsiEnumRelatedProducts(UpgradeCode, 0, 0, productCode) == 0U)
             {
                 // Buffer size in characters, passed by reference. MsiGetProductInfo writes the
                 // actual length back.
-                int length1 = 255;
-                StringBuilder stringBuilder2 = new StringBuilder(length1);
-                LogRetriever.MsiGetProductInfo(stringBuilder1.ToString(), "VersionString", stringBuilder2, ref length1);
-                _IA_version = _IA_version + stringBuilder2.ToString();
+                int versionLength = 255;
+                StringBuilder productVersion = new StringBuilder(versionLength);
+                LogRetriever.MsiGetProductInfo(productCode.ToString(), "VersionString", productVersion, ref versionLength);
+                _IA_version = _IA_version + productVersion.ToString();
             }
             else
             {
