@@ -276,7 +276,7 @@ namespace DiscoveryTool
                                 {
                                     // The SVN threshold is 3. For example, SVN 2 is rated
                                     // vulnerable and not patched, and SVN 3 is rated patched.
-                                    if (svn < (uint)3)
+                                    if (svn < 3)
                                     {
                                         if ((int)currentRisk < (int)risks.DISCOVERY_VULNERABLE_NOT_PATCHED)
                                             currentRisk = risks.DISCOVERY_VULNERABLE_NOT_PATCHED;// Vulnerable, but not patched.

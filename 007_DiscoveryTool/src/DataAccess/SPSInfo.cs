@@ -71,7 +71,7 @@ namespace DiscoveryTool.DataAccess
                     else
                     {
                         isVersionValid = false;
-                        ErrorCode = (int)(-2);
+                        ErrorCode = -2;
                         return false;
                     }
 
@@ -82,17 +82,17 @@ namespace DiscoveryTool.DataAccess
                     else
                     {
                         isVersionValid = false;
-                        ErrorCode = (int)(-2);
+                        ErrorCode = -2;
                         return false;
                     }
                     return true;
                 }
-                ErrorCode = (int)(-3);
+                ErrorCode = -3;
                 return false;
             }
             catch (Exception)
             {
-                ErrorCode = (int)(-1);
+                ErrorCode = -1;
                 return false;
             }
         }

@@ -566,7 +566,7 @@ namespace DiscoveryTool.DataAccess.MeData
                     }
                 }
 
-            } while (bytesReceivedCurrently > 0 && bytesReceivedTotal < (long)ReceiveBufLng);
+            } while (bytesReceivedCurrently > 0 && bytesReceivedTotal < ReceiveBufLng);
 
             client.Close();
 

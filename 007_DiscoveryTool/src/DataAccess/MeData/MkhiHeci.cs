@@ -160,7 +160,7 @@ namespace DiscoveryTool.DataAccess.MeData
 
             private void setDataField(ref uint data, uint value, int loc, uint mask)
             {
-                data = (uint)((data & ~(mask << loc)) | ((value & mask) << loc));
+                data = (data & ~(mask << loc)) | ((value & mask) << loc);
             }
             
             public UInt32 GroupId
@@ -199,7 +199,7 @@ namespace DiscoveryTool.DataAccess.MeData
                 }
                 set
                 {
-                    setDataField(ref data, (value? (uint)1 : (uint)0), MKHI_MSG_HEADER.IS_RESPONSE_LOCATION, MKHI_MSG_HEADER.IS_RESPONSE_MASK);
+                    setDataField(ref data, (value ? 1u : 0u), MKHI_MSG_HEADER.IS_RESPONSE_LOCATION, MKHI_MSG_HEADER.IS_RESPONSE_MASK);
                 }
             }
 
