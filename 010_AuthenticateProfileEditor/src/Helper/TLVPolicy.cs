@@ -458,7 +458,7 @@ namespace AuthenticateProfileEditor.Helper
             {
                 // This is the reverse of the read side: 60 minutes is written as 3600 seconds. Any
                 // seconds lost to truncation on read are not recovered.
-                int cacheTimeValue = ((int)def.certParams.AuthenticateCacheTimeValue)* 60;
+                int cacheTimeValue = def.certParams.AuthenticateCacheTimeValue * 60;
                 tlv.AddToDictionary(ACTION_DEFINITION_AUTHENTICATION_CACHING_TIME, cacheTimeValue);
 
                 if (!string.IsNullOrEmpty(def.certParams.TemplateCertificateName))

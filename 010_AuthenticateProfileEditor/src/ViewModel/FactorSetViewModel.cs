@@ -196,16 +196,14 @@ namespace AuthenticateProfileEditor.ViewModel
             // matter.
             if (other != null)
             {
-                FactorSetViewModel fsvmodel = other as FactorSetViewModel;
-
-                if (fsvmodel.FactorsSet.Count != FactorsSet.Count)
+                if (other.FactorsSet.Count != FactorsSet.Count)
                 {
                     return false;
                 }
 
                 foreach (var pair in FactorsSet)
                 {
-                    if (!fsvmodel.FactorsSet.Any(x => x.DeclarationName == pair.DeclarationName && x.IsEnable == pair.IsEnable))
+                    if (!other.FactorsSet.Any(x => x.DeclarationName == pair.DeclarationName && x.IsEnable == pair.IsEnable))
                     {
                         return false;
                     }

@@ -13,7 +13,7 @@ namespace AuthenticateProfileEditor.ViewModel
             foreach (string str in props)
             {
                 if (this.PropertyChanged != null)
-                    this.PropertyChanged((object)this, new PropertyChangedEventArgs(str));
+                    this.PropertyChanged(this, new PropertyChangedEventArgs(str));
             }
         }
     }
