@@ -15,11 +15,11 @@ namespace SmartCardTasks {
     /// </summary>
     public class Calls {
         private const int CC_DEFAULTCONFIG = 0;
-        private const uint SCARD_E_NO_SERVICE = (uint)0x8010001D;
+        private const uint SCARD_E_NO_SERVICE = 0x8010001D;
         private const uint SCARD_S_SUCCESS = 0;
-        private const uint SCARD_E_UNKNOWN_READER = (uint)0x80100009;
-        private const uint SCARD_E_NO_READERS_AVAILABLE = (uint)0x8010002E;
-        private const uint SCARD_W_CHV_BLOCKED = (uint)0x8010006C;
+        private const uint SCARD_E_UNKNOWN_READER = 0x80100009;
+        private const uint SCARD_E_NO_READERS_AVAILABLE = 0x8010002E;
+        private const uint SCARD_W_CHV_BLOCKED = 0x8010006C;
         /// <summary>
         /// Buffer length in characters passed to SCardGetReaderDeviceInstanceId; the ANSI buffer
         /// allocated for it is also 27 bytes, so the two must change together.
