@@ -168,7 +168,7 @@ namespace MfaFactorManagement
                 // system-failure page with the Hidden status.
                 switch (FSE.ErrorCode)
                 {
-                    case -1610612687:
+                    case ErrorCode.SYSTEM_ERROR:
                         Diagnostics.Log("FactorManagement", Diagnostics.Severity.CRITICAL, string.Format("Checking AllFactors on actions failed. Possibly engine service disabled. Error message: {0} and code {1}", FSE.Message, FSE.ErrorCode));
                         MainWindowNavigate(new FailurePage
                         {
@@ -177,7 +177,7 @@ namespace MfaFactorManagement
                             ErrorMessage = MfaFactorManagement.Properties.Resources.FailurePage_ErrorCode_The_MFA_engine_is_not_available_Text + "\n\n" + MfaFactorManagement.Properties.Resources.FailurePage_Action_Text
                         });
                         break;
-                    case -1342177279:
+                    case ErrorCode.ENGINE_NOT_AVAILABLE:
                         Diagnostics.Log("FactorManagement", Diagnostics.Severity.CRITICAL, string.Format("Checking AllFactors on actions failed. Engine not available. Error message: {0} and code {1}", FSE.Message, FSE.ErrorCode));
                         MainWindowNavigate(new FailurePage(FailurePage.EnrollmentStatus.NoSignedEngine)
                         {

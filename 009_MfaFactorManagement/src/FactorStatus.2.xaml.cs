@@ -95,7 +95,7 @@ namespace MfaFactorManagement
 
                     // This result code goes to the NoSignedEngine page and skips the status
                     // checks.
-                    if (result == -1342177275)
+                    if (result == GALDEZO.MFA.Adapter.ErrorCode.ENGINE_BAD_SIGNATURE)
                     {
                         this.navigator.Navigate(new FailurePage(FailurePage.EnrollmentStatus.NoSignedEngine));
                         return;

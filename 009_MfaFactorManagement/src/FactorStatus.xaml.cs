@@ -251,8 +251,7 @@ namespace MfaFactorManagement
                 using (var action = new CheckPolicyIsInstalled())
                 {
                     int result = await action.ExecuteAsync();
-                    // The cast is unchecked because the constant exceeds int.MaxValue.
-                    if (result == unchecked((int)0xB0000005))
+                    if (result == ErrorCode.ENGINE_BAD_SIGNATURE)
                     {
                         // This branch leaves policyInstalled false, so the finally block also
                         // navigates to NoPolicy.

@@ -165,7 +165,7 @@ namespace MfaFactorManagement.Controls
                      catch (Exception x)
                      {
                          // Fallback code for exceptions that carry no engine error code.
-                         ReportError("HardwareUI", x.Message, unchecked((int)0x80004005));
+                         ReportError("HardwareUI", x.Message, GALDEZO.MFA.Adapter.ErrorCode.FAIL);
                      }
 
             });

@@ -102,7 +102,7 @@ namespace MfaFactorManagement.Controls
                 catch (Exception error)
                 {
                     // Non-engine exceptions are reported with a fixed generic code.
-                    ReportError("PinPad", error.Message, -2147467259);
+                    ReportError("PinPad", error.Message, ErrorCode.FAIL);
                 }
             });
         }

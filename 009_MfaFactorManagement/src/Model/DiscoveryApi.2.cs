@@ -813,18 +813,18 @@ namespace MfaFactorManagement.Model
         {
             var unrecoverableErrors = new HashSet<int>()
             {
-                -1610612670,
-                -1610612668,
-                -1610612667,
-                -1610612666,
-                -1610612687,
-                -1610612686,
-                -1610612685,
-                -1610612684,
-                -1610612665,
-                -1610612663,
-                -1610612652,
-                -1342177279
+                ErrorCode.ADMINISTRATION_DATA_ERROR,
+                ErrorCode.ADMINISTRATION_OPERATION_ERROR,
+                ErrorCode.ADMIN_CREDENTIAL_ALREADY_SET,
+                ErrorCode.ADMIN_CREDENTIAL_NOT_SET,
+                ErrorCode.SYSTEM_ERROR,
+                ErrorCode.POLICY_ERROR,
+                ErrorCode.POLICY_SIGNATURE_ERROR,
+                ErrorCode.NOT_IMPLEMENTED_ERROR,
+                ErrorCode.SIGNATURE_VERIFICATION_FAILED,
+                ErrorCode.SET_CERTIFICATE_ERROR,
+                ErrorCode.FACTOR_TIME_OUT_EXPIRED,
+                ErrorCode.ENGINE_NOT_AVAILABLE
             };
 
             return unrecoverableErrors.Contains(errorCode);
