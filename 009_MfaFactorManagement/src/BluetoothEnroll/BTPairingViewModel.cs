@@ -98,7 +98,7 @@ namespace MfaFactorManagement.BluetoothEnroll
             {
                 // iPhones use one protocol ID and every other device type uses the other.
                 // InitiatePairingWindows10 needs btdev set before this is read.
-                return btdev.device_type == BluetoothDeviceType.iPhone ? "{bb7bb05e-5972-42b5-94fc-76eaa7084d49}" : "{e0cbf06c-cd8b-4647-bb8a-263b43f0f974}";
+                return btdev.device_type == BluetoothDeviceType.iPhone ? ProtocolIds.BleProtocolId : ProtocolIds.ClassicProtocolId;
             }
         }
 
@@ -150,7 +150,7 @@ namespace MfaFactorManagement.BluetoothEnroll
 
                     // This runs after the engine call returns and before the device list is
                     // filtered.
-                    System.Threading.Thread.Sleep(1000); // Wait for some time to discover the BLE device and presence state to initialize. Workaround added for BXT-11102
+                    System.Threading.Thread.Sleep(1000); // Wait for some time to discover the BLE device and presence state to initialize.
                     List<BluetoothDevice> devices = Model.FilterDevices(action.Devices);
 
                     Diagnostics.Log("BTPairing", Diagnostics.Severity.INFO, $"Engine found {action.Devices.Count()} devices.  {devices.Count()} are relevant to this factor/deviceType");
@@ -335,7 +335,7 @@ namespace MfaFactorManagement.BluetoothEnroll
                 IBluetoothPairing win10unpairing = Win10Pairing_LoadDll();
                 // Only an enrolled iPhone is ever unpaired (see startDeviceSearch), so the iPhone
                 // protocol ID from ProtocolId is always the right one here.
-                string protocolUUID = "{bb7bb05e-5972-42b5-94fc-76eaa7084d49}"; //hardcoded from ProtocolId because its cumbersome to pass device_type here.
+                string protocolUUID = ProtocolIds.BleProtocolId;
                 BluetoothPairingDevice device = await win10unpairing.SearchForDevice(bdaddress, protocolUUID, true);
 
                 // Finding no device counts as success, since there is nothing left to unpair.
