@@ -347,7 +347,7 @@ namespace MfaFactorManagement.Controls
 
         protected static uint RGB(uint r, uint g, uint b)
         {
-            return (uint)(r) | (uint)((g) << 8) | (uint)((b) << 16);
+            return r | (g << 8) | (b << 16);
         }
 
         protected struct Int32Dimensions

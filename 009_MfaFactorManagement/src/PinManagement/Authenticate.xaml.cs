@@ -117,7 +117,7 @@ namespace MfaFactorManagement.PinManagement
                 // Windows user, so a success always means the PIN is gone.
                 using (GALDEZO.MFA.Adapter.ProofedUnenrollFactor authenticateAction = new GALDEZO.MFA.Adapter.ProofedUnenrollFactor(System.Security.Principal.WindowsIdentity.GetCurrent().User, new PinFactor().EngineName, uiContext))
                 {
-                    int err = await ((GALDEZO.MFA.Adapter.Action)authenticateAction).ExecuteAsync();
+                    int err = await authenticateAction.ExecuteAsync();
 
                     // Zero means success. Any other value is shown to the user as the error code.
                     if (err == 0)
