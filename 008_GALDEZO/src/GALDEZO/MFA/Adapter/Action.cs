@@ -50,7 +50,7 @@ namespace GALDEZO.MFA.Adapter
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
         }
 
