@@ -25,7 +25,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void* bru(std.pt* s, uint A_0)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -45,7 +45,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void brv(std.pt* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -54,7 +54,7 @@ internal partial class Module1
 
 	internal unsafe static void brw(std.pu* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -147,7 +147,7 @@ internal partial class Module1
 
 	internal unsafe static void* bsq(std.qg* s, uint A_0)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -161,7 +161,7 @@ internal partial class Module1
 
 	internal unsafe static void bst(std.qg* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -170,7 +170,7 @@ internal partial class Module1
 
 	internal unsafe static void bsu(std.qh* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -270,7 +270,7 @@ internal partial class Module1
 
 	internal unsafe static void* bua(std.qs* s, uint A_0)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -284,7 +284,7 @@ internal partial class Module1
 
 	internal unsafe static void bub(std.qs* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -323,7 +323,7 @@ internal partial class Module1
 
 	internal unsafe static void bug(std.qu* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -414,7 +414,7 @@ internal partial class Module1
 
 	internal unsafe static void* bva(std.rg* s, uint A_0)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -442,7 +442,7 @@ internal partial class Module1
 
 	internal unsafe static void bvc(std.rg* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -457,7 +457,7 @@ internal partial class Module1
 
 	internal unsafe static void bvg(std.ri* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -603,7 +603,7 @@ internal partial class Module1
 
 	internal unsafe static void* bwl(std.rt* s, uint A_0)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -617,7 +617,7 @@ internal partial class Module1
 
 	internal unsafe static void bwm(std.rt* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -626,7 +626,7 @@ internal partial class Module1
 
 	internal unsafe static void bwn(std.ru* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -693,7 +693,7 @@ internal partial class Module1
 
 	internal unsafe static void* bxm(std.sm* s, uint A_0)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -707,7 +707,7 @@ internal partial class Module1
 
 	internal unsafe static void bxn(std.sm* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -720,7 +720,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool bxo(std.ku* s, std.ku* _Right)
 	{
-		return ((*(int*)s != *(int*)_Right) ? true : false);
+		return *(int*)s != *(int*)_Right;
 	}
 
 	/// <summary>
@@ -733,7 +733,7 @@ internal partial class Module1
 
 	internal unsafe static uint bxr(std.lw* s)
 	{
-		return (uint)(int)(*(int*)((byte*)s + 4));
+		return (uint)(*(int*)((byte*)s + 4));
 	}
 
 	internal unsafe static std.mo* bxs(std.lw* s, std.mo* t)
@@ -789,7 +789,7 @@ internal partial class Module1
 
 	internal unsafe static void byb(std.so* s)
 	{
-		uint t = (uint)(int)(*(int*)((byte*)s + 4));
+		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
 			aui(t);
@@ -799,7 +799,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool byc(std.ku* s, std.ku* _Right)
 	{
-		return ((*(int*)s == *(int*)_Right) ? true : false);
+		return *(int*)s == *(int*)_Right;
 	}
 
 	internal unsafe static std.mo* bxp(std.mo* s)
@@ -1069,7 +1069,7 @@ internal partial class Module1
 		}
 		else
 		{
-			x = (void*)0;
+			x = null;
 		}
 		return (std.lb*)x;
 	}
@@ -1159,7 +1159,7 @@ internal partial class Module1
 		}
 		else
 		{
-			x = (void*)0;
+			x = null;
 		}
 		return (std.mn*)x;
 	}
@@ -1255,8 +1255,7 @@ internal partial class Module1
 		{
 			s = uint.MaxValue;
 		}
-		t = s;
-		return t;
+		return s;
 	}
 
 	internal unsafe static std.mn** cat(std.mn** _Val)
@@ -1298,8 +1297,7 @@ internal partial class Module1
 		{
 			s = uint.MaxValue;
 		}
-		t = s;
-		return t;
+		return s;
 	}
 
 	internal unsafe static std.so* cay(std.so* s)

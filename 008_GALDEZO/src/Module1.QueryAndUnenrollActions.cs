@@ -27,9 +27,9 @@ internal partial class Module1 {
         // has been released. With the bit clear, only the release runs and the memory stays with
         // the caller. The pointer is returned either way.
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void GetBTStateActionPtrRelease(std.va* s) {
         uint rep = *(uint*)((byte*)s + 4);
@@ -115,9 +115,9 @@ internal partial class Module1 {
             aui(rep);
         }
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void GetFactorEnrollmentDataActionPtrRelease(std.vn* s) {
         uint rep = *(uint*)((byte*)s + 4);
@@ -318,8 +318,7 @@ internal partial class Module1 {
         } else {
             result = uint.MaxValue;
         }
-        byteCount = result;
-        return byteCount;
+        return result;
     }
     internal static unsafe std.vp* GetFactorEnrollmentDataActionPtrBaseConstruct(std.vp* s) {
         *(void**)s = null;
@@ -429,9 +428,9 @@ internal partial class Module1 {
             aui(rep);
         }
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void GetUsersActionPtrRelease(std.wh* s) {
         uint rep = *(uint*)((byte*)s + 4);
@@ -483,9 +482,9 @@ internal partial class Module1 {
             aui(rep);
         }
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void GetFactorEnrollmentParametersActionPtrRelease(std.wt* s) {
         uint rep = *(uint*)((byte*)s + 4);
@@ -537,9 +536,9 @@ internal partial class Module1 {
             aui(rep);
         }
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void NoopActionPtrRelease(std.xe* s) {
         uint rep = *(uint*)((byte*)s + 4);
@@ -585,9 +584,9 @@ internal partial class Module1 {
             aui(rep);
         }
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void ProofedUnenrollFactorPtrRelease(std.xp* s) {
         uint rep = *(uint*)((byte*)s + 4);
@@ -633,9 +632,9 @@ internal partial class Module1 {
             aui(rep);
         }
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void ProofedUnenrollPtdFactorPtrRelease(std.ya* s) {
         uint rep = *(uint*)((byte*)s + 4);
@@ -704,9 +703,9 @@ internal partial class Module1 {
             aui(rep);
         }
         if ((flags & 1u) != 0u) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
-        return (void*)s;
+        return s;
     }
     internal static unsafe void CallbackFuncClassDestroy(std.yo* s) {
         css(s);
@@ -750,7 +749,7 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe void HandlerLambdaImplDeleteThis(std.yq* s, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _Dealloc) {
         if (_Dealloc) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
     }
     /// <summary>
@@ -794,7 +793,7 @@ internal partial class Module1 {
     }
     internal static unsafe void WorkerLambdaImplDeleteThis(std.zb* s, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _Dealloc) {
         if (_Dealloc) {
-            delete((void*)s, 8u);
+            delete(s, 8u);
         }
     }
     internal static unsafe void* WorkerLambdaImplGet(std.zb* s) {

@@ -9,26 +9,22 @@ internal partial class Module1
 
 	internal static unsafe std.fe* ayf(std.ew* s)
 	{
-		std.fe* result = (std.fe*)s;
-		return result;
+		return (std.fe*)s;
 	}
 
 	internal static unsafe std.fe* dad(std.ew* s)
 	{
-		std.fe* result = (std.fe*)s;
-		return result;
+		return (std.fe*)s;
 	}
 
 	internal static unsafe std.fi* ayg(std.ew* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe std.fi* dae(std.ew* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe void ayh(std.ew* s)
@@ -48,7 +44,7 @@ internal partial class Module1
 
 	internal static unsafe uint ayl(std.cz* A_0)
 	{
-		return 2147483647u;
+		return int.MaxValue;
 	}
 
 	/// <summary>
@@ -57,8 +53,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe uint* aym(uint* _Left, uint* _Right)
 	{
-		uint* result = ((*_Left >= *_Right) ? _Left : _Right);
-		return result;
+		return ((*_Left >= *_Right) ? _Left : _Right);
 	}
 
 	internal static unsafe uint ayn(std.cz* s)
@@ -82,8 +77,7 @@ internal partial class Module1
 			while (*_First != 0);
 		}
 		uint _Count = (uint)(_First - _Ptr);
-		std.cz* result = ayo(s, _Ptr, _Count);
-		return result;
+		return ayo(s, _Ptr, _Count);
 	}
 
 	internal static unsafe sbyte* ayr(std.fi* s, uint _Count)
@@ -94,8 +88,7 @@ internal partial class Module1
 
 	internal static unsafe void* ayt(std.dn* s)
 	{
-		void* result = (void*)s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe void ayu(std.dn* s, std.fl* _Ptr)
@@ -105,8 +98,7 @@ internal partial class Module1
 
 	internal static unsafe std.fl* ayv(std.dn* s)
 	{
-		std.fl* result = *(std.fl**)((ulong)s + 36uL);
-		return result;
+		return *(std.fl**)((ulong)s + 36uL);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -114,15 +106,13 @@ internal partial class Module1
 	{
 		// True when the stored pointer at offset 36 points back at the object itself, that is,
 		// when the callable is held in its own inline storage.
-		bool result = *(int*)((ulong)s + 36uL) == (int)s;
-		return result;
+		return *(int*)((ulong)s + 36uL) == (int)s;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool ayx(std.dn* s)
 	{
-		bool result = *(int*)((ulong)s + 36uL) == 0;
-		return result;
+		return *(int*)((ulong)s + 36uL) == 0;
 	}
 
 	/// <summary>
@@ -146,20 +136,17 @@ internal partial class Module1
 
 	internal static unsafe std.fm* aza(std.ff* s)
 	{
-		std.fm* result = (std.fm*)s;
-		return result;
+		return (std.fm*)s;
 	}
 
 	internal static unsafe std.fm* dah(std.ff* s)
 	{
-		std.fm* result = (std.fm*)s;
-		return result;
+		return (std.fm*)s;
 	}
 
 	internal static unsafe std.fi* azb(std.ff* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe uint azc(std.dt* s)
@@ -169,55 +156,47 @@ internal partial class Module1
 
 	internal static unsafe std.fe* azd(std.fa* s)
 	{
-		std.fe* result = (std.fe*)s;
-		return result;
+		return (std.fe*)s;
 	}
 
 	internal static unsafe std.fe* daj(std.fa* s)
 	{
-		std.fe* result = (std.fe*)s;
-		return result;
+		return (std.fe*)s;
 	}
 
 	internal static unsafe std.fi* aze(std.fa* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe std.fi* dak(std.fa* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe uint azf(std.fi* A_0)
 	{
-		return 4294967295u;
+		return uint.MaxValue;
 	}
 
 	internal static unsafe void* daf(std.dn* s)
 	{
-		void* result = (void*)s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe std.fm* azg(std.fs* s)
 	{
-		std.fm* result = (std.fm*)s;
-		return result;
+		return (std.fm*)s;
 	}
 
 	internal static unsafe std.fm* dal(std.fs* s)
 	{
-		std.fm* result = (std.fm*)s;
-		return result;
+		return (std.fm*)s;
 	}
 
 	internal static unsafe std.fi* azh(std.fs* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe sbyte** dag(std.ff* s)
@@ -230,8 +209,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe uint* azi(uint* _Left, uint* _Right)
 	{
-		uint* result = ((*_Right >= *_Left) ? _Left : _Right);
-		return result;
+		return ((*_Right >= *_Left) ? _Left : _Right);
 	}
 
 	internal static unsafe void azj(sbyte** _First, sbyte** _Last)
@@ -246,8 +224,7 @@ internal partial class Module1
 
 	internal static unsafe sbyte* azm(std.bf* _It)
 	{
-		sbyte* result = *(sbyte**)_It;
-		return result;
+		return *(sbyte**)_It;
 	}
 
 	/// <summary>
@@ -261,32 +238,27 @@ internal partial class Module1
 
 	internal static unsafe galdezo.mfa.adapter.IActionHandler* azo(std.ds* s)
 	{
-		galdezo.mfa.adapter.IActionHandler* result = *(galdezo.mfa.adapter.IActionHandler**)s;
-		return result;
+		return *(galdezo.mfa.adapter.IActionHandler**)s;
 	}
 
 	internal static unsafe std.ds* azr(std.ds* _Arg)
 	{
-		std.ds* result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe sbyte* azt(sbyte* _Ptr)
 	{
-		sbyte* result = _Ptr;
-		return result;
+		return _Ptr;
 	}
 
 	internal static unsafe std.fe* azu(std.fe* _Val)
 	{
-		std.fe* result = _Val;
-		return result;
+		return _Val;
 	}
 
 	internal static unsafe sbyte* azv(sbyte* _Ptr)
 	{
-		sbyte* result = _Ptr;
-		return result;
+		return _Ptr;
 	}
 
 	/// <summary>
@@ -306,8 +278,7 @@ internal partial class Module1
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
 		*(int*)((ulong)s + 8uL) = 0;
-		std.fs* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe void azz(sbyte* _First, sbyte* _Last, std.fi* _Al)
@@ -316,8 +287,7 @@ internal partial class Module1
 
 	internal static unsafe sbyte** bac(sbyte** _Val)
 	{
-		sbyte** result = _Val;
-		return result;
+		return _Val;
 	}
 
 	internal static unsafe void bad(std.fi* A_0, sbyte** _Ptr)
@@ -350,8 +320,7 @@ internal partial class Module1
 
 	internal static unsafe galdezo.mfa.adapter.IActionHandler* bal(std.es* s)
 	{
-		galdezo.mfa.adapter.IActionHandler* result = *(galdezo.mfa.adapter.IActionHandler**)s;
-		return result;
+		return *(galdezo.mfa.adapter.IActionHandler**)s;
 	}
 
 	internal static unsafe std.fm* bam(std.fm* s)
@@ -359,8 +328,7 @@ internal partial class Module1
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
 		*(int*)((ulong)s + 8uL) = 0;
-		std.fm* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe void ban(std.dt* s, sbyte* A_0, sbyte* A_1)
@@ -396,25 +364,22 @@ internal partial class Module1
 
 	internal static unsafe uint bas(std.dt* s)
 	{
-		return 2147483647u;
+		return int.MaxValue;
 	}
 
 	internal static unsafe sbyte* bat(std.bf* s)
 	{
-		sbyte* result = *(sbyte**)s;
-		return result;
+		return *(sbyte**)s;
 	}
 
 	internal static unsafe std.fi* bax(std.fi* s)
 	{
-		std.fi* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe std.fi* dai(std.ff* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe void bay(std.dt* s, sbyte* _First, sbyte* _Last, sbyte* _Dest, std.bq A_4)
@@ -425,20 +390,17 @@ internal partial class Module1
 
 	internal static unsafe std.fe._Bxty* baz(std.fe._Bxty* s)
 	{
-		std.fe._Bxty* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe std.fi* dam(std.fs* s)
 	{
-		std.fi* result = (std.fi*)s;
-		return result;
+		return (std.fi*)s;
 	}
 
 	internal static unsafe sbyte* bba(sbyte* _Ptr)
 	{
-		sbyte* result = _Ptr;
-		return result;
+		return _Ptr;
 	}
 
 	internal static unsafe void bbc(std.bf* _First, std.bf* _Last)
@@ -447,14 +409,12 @@ internal partial class Module1
 
 	internal static unsafe GALDEZO.MFA.Adapter.d.__l3.dm* bbd(GALDEZO.MFA.Adapter.d.__l3.dm* _Arg)
 	{
-		GALDEZO.MFA.Adapter.d.__l3.dm* result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe std.fi* bbf(std.fi* _Arg)
 	{
-		std.fi* result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe void bbh(sbyte* A_0, sbyte* A_1, std.fi* A_2, std.bq A_3)
@@ -463,8 +423,7 @@ internal partial class Module1
 
 	internal static unsafe sbyte** bbj(sbyte** _Arg)
 	{
-		sbyte** result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	/// <summary>
@@ -483,7 +442,7 @@ internal partial class Module1
 		{
 			size = uint.MaxValue;
 		}
-		void* container = (void*)@new(size);
+		void* container = @new(size);
 		if (container != null)
 		{
 			// Rounds container + 35 down to a multiple of 32; for example container 0x1004 gives
@@ -501,14 +460,12 @@ internal partial class Module1
 
 	internal static unsafe galdezo.mfa.adapter.IActionHandler** bbl(galdezo.mfa.adapter.IActionHandler** _Arg)
 	{
-		galdezo.mfa.adapter.IActionHandler** result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe std._Ref_count_base** bbm(std._Ref_count_base** _Arg)
 	{
-		std._Ref_count_base** result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe int bbo(sbyte** _First, sbyte** _Last)
@@ -520,7 +477,7 @@ internal partial class Module1
 	{
 		if (_Dealloc)
 		{
-			delete((void*)s, 12u);
+			delete(s, 12u);
 		}
 	}
 
@@ -559,8 +516,7 @@ internal partial class Module1
 
 	internal static unsafe sbyte* bbw(sbyte* _Ptr)
 	{
-		sbyte* result = _Ptr;
-		return result;
+		return _Ptr;
 	}
 
 	internal static unsafe int bbx(sbyte* _First, sbyte* _Last)
@@ -582,8 +538,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool bcb(GALDEZO.MFA.Adapter.d.__l3.dm* _Arg)
 	{
-		bool result = true;
-		return result;
+		return true;
 	}
 
 	internal static unsafe void bcc(std.gq* s, int* t)
@@ -608,7 +563,7 @@ internal partial class Module1
 	internal static unsafe sbyte* bch(sbyte* _First, sbyte* _Last, sbyte* _Dest, std.fi* A_3, std._Really_trivial_ptr_iterator_tag A_4, std.bq A_5)
 	{
 		uint num = (uint)(_Last - _First);
-		memmove((void*)_Dest, (void*)_First, num);
+		memmove(_Dest, _First, num);
 		return (sbyte*)((ulong)_Dest + num);
 	}
 
@@ -619,8 +574,7 @@ internal partial class Module1
 
 	internal static unsafe GALDEZO.MFA.Adapter.d.__l3.dm* bck(GALDEZO.MFA.Adapter.d.__l3.dm* _Val)
 	{
-		GALDEZO.MFA.Adapter.d.__l3.dm* result = _Val;
-		return result;
+		return _Val;
 	}
 
 	internal static unsafe std.fl* bcn(std.fl* s)
@@ -630,8 +584,7 @@ internal partial class Module1
 
 	internal static unsafe int* bco(int* _Arg)
 	{
-		int* result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe int bcp(sbyte* _First, sbyte* _Last, std.random_access_iterator_tag A_2)
@@ -652,15 +605,14 @@ internal partial class Module1
 	internal static unsafe sbyte* bcu(sbyte* _First, sbyte* _Last, sbyte* _Dest, std._Trivially_copyable_ptr_iterator_tag A_3)
 	{
 		uint num = (uint)(_Last - _First);
-		memmove((void*)_Dest, (void*)_First, num);
+		memmove(_Dest, _First, num);
 		return (sbyte*)((ulong)_Dest + num);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool bcb(GALDEZO.MFA.Adapter.d.__l3.dm* A_0, std.cf A_1)
 	{
-		bool result = true;
-		return result;
+		return true;
 	}
 
 	internal static unsafe void bcv(GALDEZO.MFA.Adapter.d.__l3.dm* s, int* t)
@@ -671,20 +623,18 @@ internal partial class Module1
 	internal static unsafe sbyte* bcw(sbyte* _First, sbyte* _Last, sbyte* _Dest)
 	{
 		uint num = (uint)(_Last - _First);
-		memmove((void*)_Dest, (void*)_First, num);
+		memmove(_Dest, _First, num);
 		return (sbyte*)((ulong)_Dest + num);
 	}
 
 	internal static unsafe GALDEZO.MFA.Adapter.d.__l3.dm* bcx(GALDEZO.MFA.Adapter.d.__l3.dm* _Arg)
 	{
-		GALDEZO.MFA.Adapter.d.__l3.dm* result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe GALDEZO.MFA.Adapter.d.__l3.dm* bcy(GALDEZO.MFA.Adapter.d.__l3.dm* _Arg)
 	{
-		GALDEZO.MFA.Adapter.d.__l3.dm* result = _Arg;
-		return result;
+		return _Arg;
 	}
 
 	internal static unsafe void bcz(GALDEZO.MFA.Adapter.d.__l3.dm* _Obj, int* s)
@@ -695,7 +645,7 @@ internal partial class Module1
 	internal static unsafe sbyte* bda(sbyte* _First, sbyte* _Last, sbyte* _Dest, std.fi* A_3, std._Really_trivial_ptr_iterator_tag A_4, std.bq A_5)
 	{
 		uint num = (uint)(_Last - _First);
-		memmove((void*)_Dest, (void*)_First, num);
+		memmove(_Dest, _First, num);
 		return (sbyte*)((ulong)_Dest + num);
 	}
 
@@ -707,7 +657,7 @@ internal partial class Module1
 	internal static unsafe sbyte* bdc(sbyte* _First, sbyte* _Last, sbyte* _Dest)
 	{
 		uint num = (uint)(_Last - _First);
-		memmove((void*)_Dest, (void*)_First, num);
+		memmove(_Dest, _First, num);
 		return (sbyte*)((ulong)_Dest + num);
 	}
 
@@ -719,8 +669,7 @@ internal partial class Module1
 	internal static unsafe char* wmemmove(char* _S1, char* _S2, uint _N)
 	{
 		// _N counts chars; the shift converts it to bytes for memmove, 2 bytes each.
-		void* result = memmove((void*)_S1, (void*)_S2, _N << 1);
-		return (char*)result;
+		return (char*)memmove(_S1, _S2, _N << 1);
 	}
 
 	internal static unsafe void bde(std._Container_base0* s, std._Container_base0* A_0)
@@ -735,8 +684,7 @@ internal partial class Module1
 	{
 		*(int*)((ulong)s + 4uL) = 1;
 		*(int*)((ulong)s + 8uL) = 1;
-		std._Ref_count_base* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe void bdj(std._Ref_count_base* s)
@@ -751,8 +699,7 @@ internal partial class Module1
 	internal static unsafe std.locale* auk(std.locale* s)
 	{
 		*(int*)((ulong)s + 4uL) = (int)cxm(true);
-		std.locale* result = s;
-		return result;
+		return s;
 	}
 
 	/// <summary>
@@ -768,9 +715,9 @@ internal partial class Module1
 		}
 		if ((A_1 & 1) != 0)
 		{
-			delete((void*)s, 8u);
+			delete(s, 8u);
 		}
-		return (void*)s;
+		return s;
 	}
 
 	internal static unsafe void bed(std.kr* s)
@@ -795,8 +742,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool bej(std.ld* A_0)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	internal static unsafe int bel(std.ld* s, _Mbstatet* A_1, sbyte* _First2, sbyte* A_3, sbyte** _Mid2)
@@ -811,8 +757,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe galdezo.mfa.adapter.FactorData* bep(std.lx* s, uint _Pos)
 	{
-		galdezo.mfa.adapter.FactorData* result = (galdezo.mfa.adapter.FactorData*)((int)(_Pos * 68u) + *(int*)s);
-		return result;
+		return (galdezo.mfa.adapter.FactorData*)((int)(_Pos * 68u) + *(int*)s);
 	}
 
 	internal static unsafe uint beq(std.lx* s)
@@ -914,8 +859,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe char* bfa(std.dx* s)
 	{
-		char* result = ((8u <= (uint)(*(int*)((ulong)s + 20uL))) ? (*(char**)s) : ((char*)s));
-		return result;
+		return ((8u <= (uint)(*(int*)((ulong)s + 20uL))) ? (*(char**)s) : ((char*)s));
 	}
 
 	internal static unsafe void bff(std.ev* s)
@@ -941,8 +885,7 @@ internal partial class Module1
 
 	internal static unsafe std.mf* bfl(std.mf* s, std.mf* A_1)
 	{
-		std.mf* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe galdezo.mfa.adapter.FactorData** bfm(std.mg* s)
@@ -967,8 +910,7 @@ internal partial class Module1
 
 	internal static unsafe std.mf* bfo(std.mg* s)
 	{
-		std.mf* result = (std.mf*)s;
-		return result;
+		return (std.mf*)s;
 	}
 
 	internal static unsafe std.mg* bfp(std.mg* s)
@@ -976,8 +918,7 @@ internal partial class Module1
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
 		*(int*)((ulong)s + 8uL) = 0;
-		std.mg* result = s;
-		return result;
+		return s;
 	}
 
 	/// <summary>
@@ -1029,8 +970,7 @@ internal partial class Module1
 
 	internal static unsafe std.mj* bfu(std.mi* s)
 	{
-		std.mj* result = (std.mj*)s;
-		return result;
+		return (std.mj*)s;
 	}
 
 	internal static unsafe std.mi* bfv(std.mi* s)
@@ -1038,8 +978,7 @@ internal partial class Module1
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
 		*(int*)((ulong)s + 8uL) = 0;
-		std.mi* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe void bfw(std.lb* s, std.cz* A_0, std.cz* A_1)
@@ -1049,8 +988,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool bfy(std.lb* s)
 	{
-		bool result = *(int*)((ulong)s + 8uL) != *(int*)((ulong)s + 4uL);
-		return result;
+		return *(int*)((ulong)s + 8uL) != *(int*)((ulong)s + 4uL);
 	}
 
 	internal static unsafe void bfz(std.lb* s, std.lb* _Right, std.bq A_2)
@@ -1069,14 +1007,12 @@ internal partial class Module1
 
 	internal static unsafe char* bgb(std.fd* s)
 	{
-		char* result = ((8u <= (uint)(*(int*)((ulong)s + 20uL))) ? (*(char**)s) : ((char*)s));
-		return result;
+		return ((8u <= (uint)(*(int*)((ulong)s + 20uL))) ? (*(char**)s) : ((char*)s));
 	}
 
 	internal static unsafe std.fd* bgc(std.ev* s)
 	{
-		std.fd* result = (std.fd*)s;
-		return result;
+		return (std.fd*)s;
 	}
 
 	internal static unsafe sbyte* bge(std.ml* s)
@@ -1106,14 +1042,12 @@ internal partial class Module1
 	internal static unsafe std.ml* axe(std.cz* s, std.ml* t)
 	{
 		sbyte* _Parg = ((16u <= (uint)(*(int*)((ulong)s + 20uL))) ? (*(sbyte**)s) : ((sbyte*)s));
-		std.ml* result = bhp(t, _Parg, null);
-		return result;
+		return bhp(t, _Parg, null);
 	}
 
 	internal static unsafe std.mf* bgr(std.mp* s)
 	{
-		std.mf* result = (std.mf*)s;
-		return result;
+		return (std.mf*)s;
 	}
 
 	internal static unsafe galdezo.mfa.adapter.FactorData** bgs(std.mg* s)
@@ -1225,45 +1159,38 @@ internal partial class Module1
 
 	internal static unsafe std.fd* bhj(std.ez* s)
 	{
-		std.fd* result = (std.fd*)s;
-		return result;
+		return (std.fd*)s;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool bhk(std.fd* s)
 	{
-		bool result = 8u <= (uint)(*(int*)((ulong)s + 20uL));
-		return result;
+		return 8u <= (uint)(*(int*)((ulong)s + 20uL));
 	}
 
 	internal static unsafe char* dau(std.fd* s)
 	{
-		char* result = ((8u <= (uint)(*(int*)((ulong)s + 20uL))) ? (*(char**)s) : ((char*)s));
-		return result;
+		return ((8u <= (uint)(*(int*)((ulong)s + 20uL))) ? (*(char**)s) : ((char*)s));
 	}
 
 	internal static unsafe std.fp* bhl(std.fp* s, std.fp* A_1)
 	{
-		std.fp* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe std.fp* bhm(std.ev* s)
 	{
-		std.fp* result = (std.fp*)s;
-		return result;
+		return (std.fp*)s;
 	}
 
 	internal static unsafe std.fd* dav(std.ev* s)
 	{
-		std.fd* result = (std.fd*)s;
-		return result;
+		return (std.fd*)s;
 	}
 
 	internal static unsafe std.fp* dbd(std.ev* s)
 	{
-		std.fp* result = (std.fp*)s;
-		return result;
+		return (std.fp*)s;
 	}
 
 	internal static unsafe void bhn(std.ev* s)
@@ -1278,8 +1205,7 @@ internal partial class Module1
 	internal static unsafe std.ml* bhp(std.ml* s, sbyte* _Parg, std._Container_base0* _Pstring)
 	{
 		*(sbyte**)s = _Parg;
-		std.ml* result = s;
-		return result;
+		return s;
 	}
 
 	internal static unsafe void bhs(char* _Left, char* _Right)
@@ -1289,8 +1215,7 @@ internal partial class Module1
 
 	internal static unsafe char* bht(char* _First1, char* _First2, uint _Count)
 	{
-		void* result = memmove((void*)_First1, (void*)_First2, _Count << 1);
-		return (char*)result;
+		return (char*)memmove(_First1, _First2, _Count << 1);
 	}
 
 	/// <summary>
@@ -1313,13 +1238,11 @@ internal partial class Module1
 
 	internal static unsafe std.mq* bhv(std.mp* s)
 	{
-		std.mq* result = (std.mq*)s;
-		return result;
+		return (std.mq*)s;
 	}
 
 	internal static unsafe std.mq* dbe(std.mp* s)
 	{
-		std.mq* result = (std.mq*)s;
-		return result;
+		return (std.mq*)s;
 	}
 }

@@ -288,7 +288,7 @@ internal partial class Module1
     }
     internal static int MaxValue()
     {
-        return 2147483647 ;
+        return int.MaxValue ;
     }
     /// <summary>
     /// Counts bytes up to the first zero, not counting the terminator. "abc" gives 3 and an empty
@@ -412,7 +412,7 @@ internal partial class Module1
         // stays with the caller. The 12 bytes given to delete must match the handler's size.
         if ( ( _Flags & 1 ) != 0 )
         {
-            delete((void*)_This, 12u);
+            delete(_This, 12u);
         }
         return _This ;
     }

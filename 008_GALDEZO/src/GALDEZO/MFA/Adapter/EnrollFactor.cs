@@ -29,7 +29,7 @@ namespace GALDEZO.MFA.Adapter
                 {
                     Module1.aui(handle);
                 }
-                Module1.delete((void*) impl, 8);
+                Module1.delete(impl, 8);
             }
             this.m_impl = null;
             // The context is released after the impl, and each pointer is checked for null on its
@@ -40,7 +40,7 @@ namespace GALDEZO.MFA.Adapter
                 // The contents are destroyed before the 12-byte block is freed; freeing first
                 // would leave bnr working on freed memory.
                 Module1.bnr(contextData);
-                Module1.delete((void*) contextData, 12);
+                Module1.delete(contextData, 12);
             }
             this.m_context_data = null;
         }
@@ -55,14 +55,14 @@ namespace GALDEZO.MFA.Adapter
                 {
                     Module1.aui(handle);
                 }
-                Module1.delete((void*) impl, 8);
+                Module1.delete(impl, 8);
             }
             this.m_impl = null;
             std.oe* contextData = this.m_context_data;
             if (contextData != null)
             {
                 Module1.bnr(contextData);
-                Module1.delete((void*) contextData, 12);
+                Module1.delete(contextData, 12);
             }
             this.m_context_data = null;
         }

@@ -28,7 +28,7 @@ namespace GALDEZO.MFA.Adapter
                 }
                 // The handle is closed before the 8-byte block that holds it is freed; after the
                 // free it can no longer be read.
-                Module1.delete((void*) impl, 8);
+                Module1.delete(impl, 8);
             }
             this.m_impl = null;
         }
@@ -43,7 +43,7 @@ namespace GALDEZO.MFA.Adapter
                 {
                     Module1.aui(handle);
                 }
-                Module1.delete((void*) impl, 8);
+                Module1.delete(impl, 8);
             }
             this.m_impl = null;
         }

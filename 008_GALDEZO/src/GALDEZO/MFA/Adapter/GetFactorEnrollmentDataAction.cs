@@ -24,7 +24,7 @@ namespace GALDEZO.MFA.Adapter
                 {
                     Module1.aui(handle);
                 }
-                Module1.delete((void*) impl, 8);
+                Module1.delete(impl, 8);
             }
             this.m_impl = null;
         }
