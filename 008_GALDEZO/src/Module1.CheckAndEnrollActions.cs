@@ -6,7 +6,7 @@ internal partial class Module1
 	/// Native status 1..5 maps to NotEnrolled, Enrolled, Expired, Unsupported, NeedsPrerequisite;
 	/// any other value, 0 included, becomes Unknown, so a new native status never throws here.
 	/// </summary>
-	internal static GALDEZO.MFA.Adapter.FactorEnrollmentStatus brt(galdezo.mfa.adapter.FactorEnrollmentStatus status)
+	internal static GALDEZO.MFA.Adapter.FactorEnrollmentStatus ToManagedEnrollmentStatus(galdezo.mfa.adapter.FactorEnrollmentStatus status)
 	{
 		return ((int)status switch
 		{
@@ -21,17 +21,19 @@ internal partial class Module1
 
 	/// <summary>
 	/// Scalar-deleting destructor for an 8-byte shared-pointer slot. Offset 4 holds the control
-	/// block, which is released through aui only when it is non-null.
+	/// block, which is released through ReleaseRefCount only when it is non-null.
 	/// </summary>
-	internal unsafe static void* bru(std.pt* s, uint A_0)
+	internal unsafe static void* CheckFactorEnrollmentPtrDelete(std.CheckFactorEnrollmentPtr* s, uint A_0)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 		// Bit 0 of A_0 decides whether the object's own 8 bytes are freed as well, or only
-		// destroyed in place. The same flag rule applies to bsq, bua, bva, bwl and bxm.
+		// destroyed in place. The same flag rule applies to CheckPolicyIsInstalledPtrDelete,
+		// EnrollBluetoothFactorPtrDelete, EnrollFactorPtrDelete, EnrollPtdFactorPtrDelete and
+		// FactorsDataActionPtrDelete.
 		if ((A_0 & 1u) != 0)
 		{
 			delete(s, 8u);
@@ -41,31 +43,38 @@ internal partial class Module1
 
 	/// <summary>
 	/// Releases only the control-block reference and leaves the stored object pointer as it is. The
-	/// same pattern is used by brw, bst, bsu, bub, bug, bvc, bvg, bwm, bwn, bxn and byb.
+	/// same pattern is used by CheckFactorEnrollmentPtrBaseRelease,
+	/// CheckPolicyIsInstalledPtrRelease, CheckPolicyIsInstalledPtrBaseRelease,
+	/// EnrollBluetoothFactorPtrRelease, EnrollBluetoothFactorPtrBaseRelease,
+	/// EnrollFactorPtrRelease, EnrollFactorPtrBaseRelease, EnrollPtdFactorPtrRelease,
+	/// EnrollPtdFactorPtrBaseRelease, FactorsDataActionPtrRelease and
+	/// FactorsDataActionPtrBaseRelease.
 	/// </summary>
-	internal unsafe static void brv(std.pt* s)
+	internal unsafe static void CheckFactorEnrollmentPtrRelease(std.CheckFactorEnrollmentPtr* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
-	internal unsafe static void brw(std.pu* s)
+	internal unsafe static void CheckFactorEnrollmentPtrBaseRelease(std.CheckFactorEnrollmentPtrBase* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
 	/// <summary>
 	/// Both pointer words are zeroed before bsc runs, so the slot is empty if bsc stores nothing.
-	/// bsv, bui, bvh, bwo and caf follow the same order.
+	/// CheckPolicyIsInstalledPtrConstruct, EnrollBluetoothFactorPtrConstruct,
+	/// EnrollFactorPtrConstruct, EnrollPtdFactorPtrConstruct and FactorsDataActionPtrConstruct
+	/// follow the same order.
 	/// </summary>
-	internal unsafe static std.pt* brx(std.pt* s, galdezo.mfa.adapter.CheckFactorEnrollment* _Px)
+	internal unsafe static std.CheckFactorEnrollmentPtr* CheckFactorEnrollmentPtrConstruct(std.CheckFactorEnrollmentPtr* s, galdezo.mfa.adapter.CheckFactorEnrollment* _Px)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -74,24 +83,24 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.CheckFactorEnrollment* brz(std.pt* s)
+	internal unsafe static galdezo.mfa.adapter.CheckFactorEnrollment* CheckFactorEnrollmentPtrGet(std.CheckFactorEnrollmentPtr* s)
 	{
 		return (galdezo.mfa.adapter.CheckFactorEnrollment*)(*(int*)s);
 	}
 
-	internal unsafe static std.pu* bsa(std.pu* s)
+	internal unsafe static std.CheckFactorEnrollmentPtrBase* CheckFactorEnrollmentPtrBaseConstruct(std.CheckFactorEnrollmentPtrBase* s)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.CheckFactorEnrollment* bsb(std.pu* s)
+	internal unsafe static galdezo.mfa.adapter.CheckFactorEnrollment* CheckFactorEnrollmentPtrBaseGet(std.CheckFactorEnrollmentPtrBase* s)
 	{
 		return (galdezo.mfa.adapter.CheckFactorEnrollment*)(*(int*)s);
 	}
 
-	internal unsafe static void bsi(std.pv* s)
+	internal unsafe static void CheckFactorEnrollmentRefCountDestroy(std.CheckFactorEnrollmentRefCount* s)
 	{
 	}
 
@@ -99,30 +108,30 @@ internal partial class Module1
 	/// Stores the object at offset 0 and the control block at offset 4. Every accessor that reads
 	/// offset 0 depends on this layout.
 	/// </summary>
-	internal unsafe static void bsj(std.pt* s, galdezo.mfa.adapter.CheckFactorEnrollment* _Px, std._Ref_count_base* _Rx)
+	internal unsafe static void CheckFactorEnrollmentPtrSetPtrRep(std.CheckFactorEnrollmentPtr* s, galdezo.mfa.adapter.CheckFactorEnrollment* _Px, std._Ref_count_base* _Rx)
 	{
 		*(int*)s = (int)_Px;
 		*(int*)((byte*)s + 4) = (int)_Rx;
 	}
 
-	internal unsafe static void bsk(std.pu* s, galdezo.mfa.adapter.CheckFactorEnrollment* _Other_ptr, std._Ref_count_base* _Other_rep)
+	internal unsafe static void CheckFactorEnrollmentPtrBaseSetPtrRep(std.CheckFactorEnrollmentPtrBase* s, galdezo.mfa.adapter.CheckFactorEnrollment* _Other_ptr, std._Ref_count_base* _Other_rep)
 	{
 		*(int*)s = (int)_Other_ptr;
 		*(int*)((byte*)s + 4) = (int)_Other_rep;
 	}
 
-	internal unsafe static void bsl(std.pt* _This, galdezo.mfa.adapter.CheckFactorEnrollment* _Ptr)
+	internal unsafe static void CheckFactorEnrollmentPtrSetPtrRepAndEnableShared(std.CheckFactorEnrollmentPtr* _This, galdezo.mfa.adapter.CheckFactorEnrollment* _Ptr)
 	{
 	}
 
-	internal unsafe static void bsm(std.pt* A_0, galdezo.mfa.adapter.CheckFactorEnrollment* A_1, std.cf A_2)
+	internal unsafe static void CheckFactorEnrollmentPtrEnableShared(std.CheckFactorEnrollmentPtr* A_0, galdezo.mfa.adapter.CheckFactorEnrollment* A_1, std.cf A_2)
 	{
 	}
 
 	/// <summary>
 	/// The native installation status is read from offset 4 of CheckPolicyIsInstalled.
 	/// </summary>
-	internal unsafe static galdezo.mfa.adapter.PolicyInstallationStatus bsn(galdezo.mfa.adapter.CheckPolicyIsInstalled* s)
+	internal unsafe static galdezo.mfa.adapter.PolicyInstallationStatus CheckPolicyIsInstalledStatus(galdezo.mfa.adapter.CheckPolicyIsInstalled* s)
 	{
 		return (galdezo.mfa.adapter.PolicyInstallationStatus)(*(int*)((byte*)s + 4));
 	}
@@ -131,7 +140,7 @@ internal partial class Module1
 	/// Native 1 maps to Installed. Native 2 maps to managed value 0, because ~(-1) is 0. Every
 	/// other native value maps to managed -1.
 	/// </summary>
-	internal static GALDEZO.MFA.Adapter.PolicyInstallationStatus bso(galdezo.mfa.adapter.PolicyInstallationStatus status)
+	internal static GALDEZO.MFA.Adapter.PolicyInstallationStatus ToManagedInstallationStatus(galdezo.mfa.adapter.PolicyInstallationStatus status)
 	{
 		if (status != (galdezo.mfa.adapter.PolicyInstallationStatus)1)
 		{
@@ -145,12 +154,12 @@ internal partial class Module1
 		return GALDEZO.MFA.Adapter.PolicyInstallationStatus.Installed;
 	}
 
-	internal unsafe static void* bsq(std.qg* s, uint A_0)
+	internal unsafe static void* CheckPolicyIsInstalledPtrDelete(std.CheckPolicyIsInstalledPtr* s, uint A_0)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 		if ((A_0 & 1u) != 0)
 		{
@@ -159,25 +168,25 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static void bst(std.qg* s)
+	internal unsafe static void CheckPolicyIsInstalledPtrRelease(std.CheckPolicyIsInstalledPtr* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
-	internal unsafe static void bsu(std.qh* s)
+	internal unsafe static void CheckPolicyIsInstalledPtrBaseRelease(std.CheckPolicyIsInstalledPtrBase* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
-	internal unsafe static std.qg* bsv(std.qg* s, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Px)
+	internal unsafe static std.CheckPolicyIsInstalledPtr* CheckPolicyIsInstalledPtrConstruct(std.CheckPolicyIsInstalledPtr* s, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Px)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -186,51 +195,51 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.CheckPolicyIsInstalled* bsx(std.qg* s)
+	internal unsafe static galdezo.mfa.adapter.CheckPolicyIsInstalled* CheckPolicyIsInstalledPtrGet(std.CheckPolicyIsInstalledPtr* s)
 	{
 		return (galdezo.mfa.adapter.CheckPolicyIsInstalled*)(*(int*)s);
 	}
 
-	internal unsafe static std.qh* bsy(std.qh* s)
+	internal unsafe static std.CheckPolicyIsInstalledPtrBase* CheckPolicyIsInstalledPtrBaseConstruct(std.CheckPolicyIsInstalledPtrBase* s)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.CheckPolicyIsInstalled* bsz(std.qh* s)
+	internal unsafe static galdezo.mfa.adapter.CheckPolicyIsInstalled* CheckPolicyIsInstalledPtrBaseGet(std.CheckPolicyIsInstalledPtrBase* s)
 	{
 		return (galdezo.mfa.adapter.CheckPolicyIsInstalled*)(*(int*)s);
 	}
 
-	internal unsafe static void btg(std.qi* s)
+	internal unsafe static void CheckPolicyIsInstalledRefCountDestroy(std.CheckPolicyIsInstalledRefCount* s)
 	{
 	}
 
-	internal unsafe static void bth(std.qg* s, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Px, std._Ref_count_base* _Rx)
+	internal unsafe static void CheckPolicyIsInstalledPtrSetPtrRep(std.CheckPolicyIsInstalledPtr* s, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Px, std._Ref_count_base* _Rx)
 	{
 		*(int*)s = (int)_Px;
 		*(int*)((byte*)s + 4) = (int)_Rx;
 	}
 
-	internal unsafe static void bti(std.qh* s, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Other_ptr, std._Ref_count_base* _Other_rep)
+	internal unsafe static void CheckPolicyIsInstalledPtrBaseSetPtrRep(std.CheckPolicyIsInstalledPtrBase* s, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Other_ptr, std._Ref_count_base* _Other_rep)
 	{
 		*(int*)s = (int)_Other_ptr;
 		*(int*)((byte*)s + 4) = (int)_Other_rep;
 	}
 
-	internal unsafe static void btj(std.qg* _This, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Ptr)
+	internal unsafe static void CheckPolicyIsInstalledPtrSetPtrRepAndEnableShared(std.CheckPolicyIsInstalledPtr* _This, galdezo.mfa.adapter.CheckPolicyIsInstalled* _Ptr)
 	{
 	}
 
-	internal unsafe static void btk(std.qg* A_0, galdezo.mfa.adapter.CheckPolicyIsInstalled* A_1, std.cf A_2)
+	internal unsafe static void CheckPolicyIsInstalledPtrEnableShared(std.CheckPolicyIsInstalledPtr* A_0, galdezo.mfa.adapter.CheckPolicyIsInstalled* A_1, std.cf A_2)
 	{
 	}
 
 	/// <summary>
 	/// The 12-byte buffer inside EnrollFactor begins at offset 56.
 	/// </summary>
-	internal unsafe static std.oe* btm(galdezo.mfa.adapter.EnrollFactor* s)
+	internal unsafe static std.oe* EnrollFactorContextData(galdezo.mfa.adapter.EnrollFactor* s)
 	{
 		return (std.oe*)((byte*)s + 56);
 	}
@@ -250,7 +259,7 @@ internal partial class Module1
 	/// Normal maps to native 1 and LowEnergy to native 2. Any other managed value maps to native 0,
 	/// so the native numbering differs from the managed one.
 	/// </summary>
-	internal static galdezo.mfa.adapter.BluetoothDeviceType btz(GALDEZO.MFA.Adapter.BluetoothDeviceType type)
+	internal static galdezo.mfa.adapter.BluetoothDeviceType ToNativeBluetoothDeviceType(GALDEZO.MFA.Adapter.BluetoothDeviceType type)
 	{
 		if (type != GALDEZO.MFA.Adapter.BluetoothDeviceType.Normal)
 		{
@@ -268,12 +277,12 @@ internal partial class Module1
 		return (galdezo.mfa.adapter.BluetoothDeviceType)1;
 	}
 
-	internal unsafe static void* bua(std.qs* s, uint A_0)
+	internal unsafe static void* EnrollBluetoothFactorPtrDelete(std.EnrollBluetoothFactorPtr* s, uint A_0)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 		if ((A_0 & 1u) != 0)
 		{
@@ -282,12 +291,12 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static void bub(std.qs* s)
+	internal unsafe static void EnrollBluetoothFactorPtrRelease(std.EnrollBluetoothFactorPtr* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
@@ -304,7 +313,7 @@ internal partial class Module1
 		return 6u;
 	}
 
-	internal unsafe static void bue(std.oe* s)
+	internal unsafe static void ByteVectorDestroy(std.oe* s)
 	{
 		bnr(s);
 	}
@@ -313,7 +322,7 @@ internal partial class Module1
 	/// The three words are begin, last and end of storage. All zero means an empty buffer with no
 	/// allocation.
 	/// </summary>
-	internal unsafe static std.oe* bnb(std.oe* s)
+	internal unsafe static std.oe* ByteVectorConstruct(std.oe* s)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -321,12 +330,12 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static void bug(std.qu* s)
+	internal unsafe static void EnrollBluetoothFactorPtrBaseRelease(std.EnrollBluetoothFactorPtrBase* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
@@ -338,7 +347,7 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static std.qs* bui(std.qs* s, galdezo.mfa.adapter.EnrollBluetoothFactor* _Px)
+	internal unsafe static std.EnrollBluetoothFactorPtr* EnrollBluetoothFactorPtrConstruct(std.EnrollBluetoothFactorPtr* s, galdezo.mfa.adapter.EnrollBluetoothFactor* _Px)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -347,12 +356,12 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.EnrollBluetoothFactor* buj(std.qs* s)
+	internal unsafe static galdezo.mfa.adapter.EnrollBluetoothFactor* EnrollBluetoothFactorPtrGet(std.EnrollBluetoothFactorPtr* s)
 	{
 		return (galdezo.mfa.adapter.EnrollBluetoothFactor*)(*(int*)s);
 	}
 
-	internal unsafe static std.bk* buk(std.bk* s, std.qs* _Other)
+	internal unsafe static std.bk* EnrollBluetoothFactorPtrConvert(std.bk* s, std.EnrollBluetoothFactorPtr* _Other)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -368,56 +377,57 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static std.qu* bum(std.qu* s)
+	internal unsafe static std.EnrollBluetoothFactorPtrBase* EnrollBluetoothFactorPtrBaseConstruct(std.EnrollBluetoothFactorPtrBase* s)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.EnrollBluetoothFactor* bun(std.qu* s)
+	internal unsafe static galdezo.mfa.adapter.EnrollBluetoothFactor* EnrollBluetoothFactorPtrBaseGet(std.EnrollBluetoothFactorPtrBase* s)
 	{
 		return (galdezo.mfa.adapter.EnrollBluetoothFactor*)(*(int*)s);
 	}
 
-	internal unsafe static void buu(std.qv* s)
+	internal unsafe static void EnrollBluetoothFactorRefCountDestroy(std.EnrollBluetoothFactorRefCount* s)
 	{
 	}
 
-	internal unsafe static void buv(std.qs* s, galdezo.mfa.adapter.EnrollBluetoothFactor* _Px, std._Ref_count_base* _Rx)
+	internal unsafe static void EnrollBluetoothFactorPtrSetPtrRep(std.EnrollBluetoothFactorPtr* s, galdezo.mfa.adapter.EnrollBluetoothFactor* _Px, std._Ref_count_base* _Rx)
 	{
 		*(int*)s = (int)_Px;
 		*(int*)((byte*)s + 4) = (int)_Rx;
 	}
 
-	internal unsafe static void buw(std.qu* s, galdezo.mfa.adapter.EnrollBluetoothFactor* _Other_ptr, std._Ref_count_base* _Other_rep)
+	internal unsafe static void EnrollBluetoothFactorPtrBaseSetPtrRep(std.EnrollBluetoothFactorPtrBase* s, galdezo.mfa.adapter.EnrollBluetoothFactor* _Other_ptr, std._Ref_count_base* _Other_rep)
 	{
 		*(int*)s = (int)_Other_ptr;
 		*(int*)((byte*)s + 4) = (int)_Other_rep;
 	}
 
-	internal unsafe static void bux(std.qs* _This, galdezo.mfa.adapter.EnrollBluetoothFactor* _Ptr)
+	internal unsafe static void EnrollBluetoothFactorPtrSetPtrRepAndEnableShared(std.EnrollBluetoothFactorPtr* _This, galdezo.mfa.adapter.EnrollBluetoothFactor* _Ptr)
 	{
 	}
 
-	internal unsafe static void buy(std.qs* A_0, galdezo.mfa.adapter.EnrollBluetoothFactor* A_1, std.cf A_2)
+	internal unsafe static void EnrollBluetoothFactorPtrEnableShared(std.EnrollBluetoothFactorPtr* A_0, galdezo.mfa.adapter.EnrollBluetoothFactor* A_1, std.cf A_2)
 	{
 	}
 
 	/// <summary>
-	/// The native enrollment status sits at offset 76 of EnrollFactor. Its result is meant for brt.
+	/// The native enrollment status sits at offset 76 of EnrollFactor. Its result is meant for
+	/// ToManagedEnrollmentStatus.
 	/// </summary>
-	internal unsafe static galdezo.mfa.adapter.FactorEnrollmentStatus buz(galdezo.mfa.adapter.EnrollFactor* s)
+	internal unsafe static galdezo.mfa.adapter.FactorEnrollmentStatus EnrollFactorStatus(galdezo.mfa.adapter.EnrollFactor* s)
 	{
 		return (galdezo.mfa.adapter.FactorEnrollmentStatus)(*(int*)((byte*)s + 76));
 	}
 
-	internal unsafe static void* bva(std.rg* s, uint A_0)
+	internal unsafe static void* EnrollFactorPtrDelete(std.EnrollFactorPtr* s, uint A_0)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 		if ((A_0 & 1u) != 0)
 		{
@@ -430,7 +440,7 @@ internal partial class Module1
 	/// Runs bnr on the 12-byte buffer first. Only when bit 0 of A_0 is set are the 12 bytes
 	/// themselves freed.
 	/// </summary>
-	internal unsafe static void* bvb(std.oe* s, uint A_0)
+	internal unsafe static void* ByteVectorDelete(std.oe* s, uint A_0)
 	{
 		bnr(s);
 		if ((A_0 & 1u) != 0)
@@ -440,12 +450,12 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static void bvc(std.rg* s)
+	internal unsafe static void EnrollFactorPtrRelease(std.EnrollFactorPtr* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
@@ -455,16 +465,16 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static void bvg(std.ri* s)
+	internal unsafe static void EnrollFactorPtrBaseRelease(std.EnrollFactorPtrBase* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
-	internal unsafe static std.rg* bvh(std.rg* s, galdezo.mfa.adapter.EnrollFactor* _Px)
+	internal unsafe static std.EnrollFactorPtr* EnrollFactorPtrConstruct(std.EnrollFactorPtr* s, galdezo.mfa.adapter.EnrollFactor* _Px)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -473,7 +483,7 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static std.bk* bvi(std.bk* s, std.rg* _Other)
+	internal unsafe static std.bk* EnrollFactorPtrConvert(std.bk* s, std.EnrollFactorPtr* _Other)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -481,19 +491,19 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.EnrollFactor* bvj(std.rg* s)
+	internal unsafe static galdezo.mfa.adapter.EnrollFactor* EnrollFactorPtrGet(std.EnrollFactorPtr* s)
 	{
 		return (galdezo.mfa.adapter.EnrollFactor*)(*(int*)s);
 	}
 
-	internal unsafe static std.ri* bvl(std.ri* s)
+	internal unsafe static std.EnrollFactorPtrBase* EnrollFactorPtrBaseConstruct(std.EnrollFactorPtrBase* s)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.EnrollFactor* bvm(std.ri* s)
+	internal unsafe static galdezo.mfa.adapter.EnrollFactor* EnrollFactorPtrBaseGet(std.EnrollFactorPtrBase* s)
 	{
 		return (galdezo.mfa.adapter.EnrollFactor*)(*(int*)s);
 	}
@@ -506,7 +516,7 @@ internal partial class Module1
 	/// Growth rule: the new capacity is the old capacity plus half of it, or _Newsize if that is
 	/// larger. Example: capacity 10 and _Newsize 12 gives 15; _Newsize 20 gives 20.
 	/// </summary>
-	internal unsafe static uint bvp(std.oe* s, uint _Newsize)
+	internal unsafe static uint ByteVectorCalculateGrowth(std.oe* s, uint _Newsize)
 	{
 		// Capacity is the byte distance from the buffer start (offset 0) to the end of storage
 		// (offset 8).
@@ -540,11 +550,11 @@ internal partial class Module1
 		return *(int*)_Last - *(int*)_First;
 	}
 
-	internal unsafe static void bwa(std.rj* s)
+	internal unsafe static void EnrollFactorRefCountDestroy(std.EnrollFactorRefCount* s)
 	{
 	}
 
-	internal unsafe static void bwb(std.rg* s, galdezo.mfa.adapter.EnrollFactor* _Px, std._Ref_count_base* _Rx)
+	internal unsafe static void EnrollFactorPtrSetPtrRep(std.EnrollFactorPtr* s, galdezo.mfa.adapter.EnrollFactor* _Px, std._Ref_count_base* _Rx)
 	{
 		*(int*)s = (int)_Px;
 		*(int*)((byte*)s + 4) = (int)_Rx;
@@ -577,13 +587,13 @@ internal partial class Module1
 		*(int*)_It = (int)_UIt;
 	}
 
-	internal unsafe static void bwh(std.ri* s, galdezo.mfa.adapter.EnrollFactor* _Other_ptr, std._Ref_count_base* _Other_rep)
+	internal unsafe static void EnrollFactorPtrBaseSetPtrRep(std.EnrollFactorPtrBase* s, galdezo.mfa.adapter.EnrollFactor* _Other_ptr, std._Ref_count_base* _Other_rep)
 	{
 		*(int*)s = (int)_Other_ptr;
 		*(int*)((byte*)s + 4) = (int)_Other_rep;
 	}
 
-	internal unsafe static void bwi(std.rg* _This, galdezo.mfa.adapter.EnrollFactor* _Ptr)
+	internal unsafe static void EnrollFactorPtrSetPtrRepAndEnableShared(std.EnrollFactorPtr* _This, galdezo.mfa.adapter.EnrollFactor* _Ptr)
 	{
 	}
 
@@ -597,16 +607,16 @@ internal partial class Module1
 		return _Dest + s;
 	}
 
-	internal unsafe static void bwk(std.rg* A_0, galdezo.mfa.adapter.EnrollFactor* A_1, std.cf A_2)
+	internal unsafe static void EnrollFactorPtrEnableShared(std.EnrollFactorPtr* A_0, galdezo.mfa.adapter.EnrollFactor* A_1, std.cf A_2)
 	{
 	}
 
-	internal unsafe static void* bwl(std.rt* s, uint A_0)
+	internal unsafe static void* EnrollPtdFactorPtrDelete(std.EnrollPtdFactorPtr* s, uint A_0)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 		if ((A_0 & 1u) != 0)
 		{
@@ -615,25 +625,25 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static void bwm(std.rt* s)
+	internal unsafe static void EnrollPtdFactorPtrRelease(std.EnrollPtdFactorPtr* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
-	internal unsafe static void bwn(std.ru* s)
+	internal unsafe static void EnrollPtdFactorPtrBaseRelease(std.EnrollPtdFactorPtrBase* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
-	internal unsafe static std.rt* bwo(std.rt* s, galdezo.mfa.adapter.EnrollPtdFactor* _Px)
+	internal unsafe static std.EnrollPtdFactorPtr* EnrollPtdFactorPtrConstruct(std.EnrollPtdFactorPtr* s, galdezo.mfa.adapter.EnrollPtdFactor* _Px)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -642,12 +652,12 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.EnrollPtdFactor* bwp(std.rt* s)
+	internal unsafe static galdezo.mfa.adapter.EnrollPtdFactor* EnrollPtdFactorPtrGet(std.EnrollPtdFactorPtr* s)
 	{
 		return (galdezo.mfa.adapter.EnrollPtdFactor*)(*(int*)s);
 	}
 
-	internal unsafe static std.bk* bwq(std.bk* s, std.rt* _Other)
+	internal unsafe static std.bk* EnrollPtdFactorPtrConvert(std.bk* s, std.EnrollPtdFactorPtr* _Other)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -655,48 +665,48 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static std.ru* bwr(std.ru* s)
+	internal unsafe static std.EnrollPtdFactorPtrBase* EnrollPtdFactorPtrBaseConstruct(std.EnrollPtdFactorPtrBase* s)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.EnrollPtdFactor* bws(std.ru* s)
+	internal unsafe static galdezo.mfa.adapter.EnrollPtdFactor* EnrollPtdFactorPtrBaseGet(std.EnrollPtdFactorPtrBase* s)
 	{
 		return (galdezo.mfa.adapter.EnrollPtdFactor*)(*(int*)s);
 	}
 
-	internal unsafe static void bwz(std.rv* s)
+	internal unsafe static void EnrollPtdFactorRefCountDestroy(std.EnrollPtdFactorRefCount* s)
 	{
 	}
 
-	internal unsafe static void bxa(std.rt* s, galdezo.mfa.adapter.EnrollPtdFactor* _Px, std._Ref_count_base* _Rx)
+	internal unsafe static void EnrollPtdFactorPtrSetPtrRep(std.EnrollPtdFactorPtr* s, galdezo.mfa.adapter.EnrollPtdFactor* _Px, std._Ref_count_base* _Rx)
 	{
 		*(int*)s = (int)_Px;
 		*(int*)((byte*)s + 4) = (int)_Rx;
 	}
 
-	internal unsafe static void bxb(std.ru* s, galdezo.mfa.adapter.EnrollPtdFactor* _Other_ptr, std._Ref_count_base* _Other_rep)
+	internal unsafe static void EnrollPtdFactorPtrBaseSetPtrRep(std.EnrollPtdFactorPtrBase* s, galdezo.mfa.adapter.EnrollPtdFactor* _Other_ptr, std._Ref_count_base* _Other_rep)
 	{
 		*(int*)s = (int)_Other_ptr;
 		*(int*)((byte*)s + 4) = (int)_Other_rep;
 	}
 
-	internal unsafe static void bxc(std.rt* _This, galdezo.mfa.adapter.EnrollPtdFactor* _Ptr)
+	internal unsafe static void EnrollPtdFactorPtrSetPtrRepAndEnableShared(std.EnrollPtdFactorPtr* _This, galdezo.mfa.adapter.EnrollPtdFactor* _Ptr)
 	{
 	}
 
-	internal unsafe static void bxd(std.rt* A_0, galdezo.mfa.adapter.EnrollPtdFactor* A_1, std.cf A_2)
+	internal unsafe static void EnrollPtdFactorPtrEnableShared(std.EnrollPtdFactorPtr* A_0, galdezo.mfa.adapter.EnrollPtdFactor* A_1, std.cf A_2)
 	{
 	}
 
-	internal unsafe static void* bxm(std.sm* s, uint A_0)
+	internal unsafe static void* FactorsDataActionPtrDelete(std.FactorsDataActionPtr* s, uint A_0)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 		if ((A_0 & 1u) != 0)
 		{
@@ -705,12 +715,12 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static void bxn(std.sm* s)
+	internal unsafe static void FactorsDataActionPtrRelease(std.FactorsDataActionPtr* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
@@ -787,12 +797,12 @@ internal partial class Module1
 		return _Val;
 	}
 
-	internal unsafe static void byb(std.so* s)
+	internal unsafe static void FactorsDataActionPtrBaseRelease(std.FactorsDataActionPtrBase* s)
 	{
 		uint t = (uint)(*(int*)((byte*)s + 4));
 		if (t != 0)
 		{
-			aui(t);
+			ReleaseRefCount(t);
 		}
 	}
 
@@ -1057,11 +1067,11 @@ internal partial class Module1
 			t = uint.MaxValue;
 		}
 		void* x;
-		// Requests of 4096 bytes or more go through bbk and smaller ones through new. A zero byte
-		// count returns null without any allocation call.
+		// Requests of 4096 bytes or more go through AllocateAligned and smaller ones through new. A
+		// zero byte count returns null without any allocation call.
 		if (t >= 4096)
 		{
-			x = bbk(t);
+			x = AllocateAligned(t);
 		}
 		else if (t != 0)
 		{
@@ -1151,7 +1161,7 @@ internal partial class Module1
 		void* x;
 		if (t >= 4096)
 		{
-			x = bbk(t);
+			x = AllocateAligned(t);
 		}
 		else if (t != 0)
 		{
@@ -1164,7 +1174,7 @@ internal partial class Module1
 		return (std.mn*)x;
 	}
 
-	internal unsafe static std.sm* caf(std.sm* s, galdezo.mfa.adapter.FactorsDataAction* _Px)
+	internal unsafe static std.FactorsDataActionPtr* FactorsDataActionPtrConstruct(std.FactorsDataActionPtr* s, galdezo.mfa.adapter.FactorsDataAction* _Px)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
@@ -1173,7 +1183,7 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.FactorsDataAction* cah(std.sm* s)
+	internal unsafe static galdezo.mfa.adapter.FactorsDataAction* FactorsDataActionPtrGet(std.FactorsDataActionPtr* s)
 	{
 		return (galdezo.mfa.adapter.FactorsDataAction*)(*(int*)s);
 	}
@@ -1300,14 +1310,14 @@ internal partial class Module1
 		return s;
 	}
 
-	internal unsafe static std.so* cay(std.so* s)
+	internal unsafe static std.FactorsDataActionPtrBase* FactorsDataActionPtrBaseConstruct(std.FactorsDataActionPtrBase* s)
 	{
 		*(int*)s = 0;
 		*(int*)((byte*)s + 4) = 0;
 		return s;
 	}
 
-	internal unsafe static galdezo.mfa.adapter.FactorsDataAction* cbb(std.so* s)
+	internal unsafe static galdezo.mfa.adapter.FactorsDataAction* FactorsDataActionPtrBaseGet(std.FactorsDataActionPtrBase* s)
 	{
 		return (galdezo.mfa.adapter.FactorsDataAction*)(*(int*)s);
 	}

@@ -15,13 +15,13 @@ internal partial class Module1 {
     /// <summary>
     /// Scalar-deleting destructor for a shared reference to a GetBTStateAction. The reference is 8
     /// bytes: the object pointer sits at offset 0 and the control block pointer at offset 4. The
-    /// control block is passed to aui only when it is non-null, so an empty reference releases
-    /// nothing.
+    /// control block is passed to ReleaseRefCount only when it is non-null, so an empty reference
+    /// releases nothing.
     /// </summary>
-    internal static unsafe void* GetBTStateActionPtrDelete(std.va* s, uint flags) {
+    internal static unsafe void* GetBTStateActionPtrDelete(std.GetBTStateActionPtr* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         // Bit 0 of flags selects whether the 8-byte holder itself is freed after its control block
         // has been released. With the bit clear, only the release runs and the memory stays with
@@ -31,56 +31,56 @@ internal partial class Module1 {
         }
         return s;
     }
-    internal static unsafe void GetBTStateActionPtrRelease(std.va* s) {
+    internal static unsafe void GetBTStateActionPtrRelease(std.GetBTStateActionPtr* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe void GetBTStateActionPtrBaseRelease(std.vb* s) {
+    internal static unsafe void GetBTStateActionPtrBaseRelease(std.GetBTStateActionPtrBase* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
     /// <summary>
     /// Both slots are nulled before ckt runs. If ckt does not finish, the reference is still a
     /// well-formed empty one that a later release can skip.
     /// </summary>
-    internal static unsafe std.va* GetBTStateActionPtrConstruct(std.va* s, GetBTStateAction* _Px) {
+    internal static unsafe std.GetBTStateActionPtr* GetBTStateActionPtrConstruct(std.GetBTStateActionPtr* s, GetBTStateAction* _Px) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         ckt(s, _Px, new std.cf());
         return s;
     }
-    internal static unsafe GetBTStateAction* GetBTStateActionPtrGet(std.va* s) {
+    internal static unsafe GetBTStateAction* GetBTStateActionPtrGet(std.GetBTStateActionPtr* s) {
         return *(GetBTStateAction**)s;
     }
-    internal static unsafe std.vb* GetBTStateActionPtrBaseConstruct(std.vb* s) {
+    internal static unsafe std.GetBTStateActionPtrBase* GetBTStateActionPtrBaseConstruct(std.GetBTStateActionPtrBase* s) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         return s;
     }
-    internal static unsafe GetBTStateAction* GetBTStateActionPtrBaseGet(std.vb* s) {
+    internal static unsafe GetBTStateAction* GetBTStateActionPtrBaseGet(std.GetBTStateActionPtrBase* s) {
         return *(GetBTStateAction**)s;
     }
-    internal static unsafe void GetBTStateActionRefCountDestroy(std.vc* s) {
+    internal static unsafe void GetBTStateActionRefCountDestroy(std.GetBTStateActionRefCount* s) {
     }
     /// <summary>
     /// Overwrites both slots without releasing whatever control block was there before. Callers
     /// must only use this on an empty reference, or the old count is never dropped.
     /// </summary>
-    internal static unsafe void GetBTStateActionPtrSetPtrRep(std.va* s, GetBTStateAction* _Px, std._Ref_count_base* _Rx) {
+    internal static unsafe void GetBTStateActionPtrSetPtrRep(std.GetBTStateActionPtr* s, GetBTStateAction* _Px, std._Ref_count_base* _Rx) {
         *(GetBTStateAction**)s = _Px;
         *(std._Ref_count_base**)((byte*)s + 4) = _Rx;
     }
-    internal static unsafe void GetBTStateActionPtrBaseSetPtrRep(std.vb* s, GetBTStateAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
+    internal static unsafe void GetBTStateActionPtrBaseSetPtrRep(std.GetBTStateActionPtrBase* s, GetBTStateAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
         *(GetBTStateAction**)s = _Other_ptr;
         *(std._Ref_count_base**)((byte*)s + 4) = _Other_rep;
     }
-    internal static unsafe void GetBTStateActionPtrSetPtrRepAndEnableShared(std.va* _This, GetBTStateAction* _Ptr) {
+    internal static unsafe void GetBTStateActionPtrSetPtrRepAndEnableShared(std.GetBTStateActionPtr* _This, GetBTStateAction* _Ptr) {
     }
-    internal static unsafe void GetBTStateActionPtrEnableShared(std.va* ptr, GetBTStateAction* action, std.cf tag) {
+    internal static unsafe void GetBTStateActionPtrEnableShared(std.GetBTStateActionPtr* ptr, GetBTStateAction* action, std.cf tag) {
     }
 
     /// <summary>
@@ -109,20 +109,20 @@ internal partial class Module1 {
         return s;
     }
 
-    internal static unsafe void* GetFactorEnrollmentDataActionPtrDelete(std.vn* s, uint flags) {
+    internal static unsafe void* GetFactorEnrollmentDataActionPtrDelete(std.GetFactorEnrollmentDataActionPtr* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         if ((flags & 1u) != 0u) {
             delete(s, 8u);
         }
         return s;
     }
-    internal static unsafe void GetFactorEnrollmentDataActionPtrRelease(std.vn* s) {
+    internal static unsafe void GetFactorEnrollmentDataActionPtrRelease(std.GetFactorEnrollmentDataActionPtr* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
 
@@ -152,10 +152,10 @@ internal partial class Module1 {
         *(void**)((byte*)s + 8) = null;
         return s;
     }
-    internal static unsafe void GetFactorEnrollmentDataActionPtrBaseRelease(std.vp* s) {
+    internal static unsafe void GetFactorEnrollmentDataActionPtrBaseRelease(std.GetFactorEnrollmentDataActionPtrBase* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
     internal static unsafe std.vr* FactorPropertyAllocatorCopy(std.vr* s, std.vr* _Al) {
@@ -244,9 +244,9 @@ internal partial class Module1 {
     }
     /// <summary>
     /// The byte count is clamped to uint.MaxValue when _Count exceeds the limit, so a wrapped small
-    /// product can never reach an allocator. Blocks of 4096 bytes or more go through bbk and
-    /// smaller ones through new. A count of zero yields null with no allocation, and the matching
-    /// free must take the same path by size.
+    /// product can never reach an allocator. Blocks of 4096 bytes or more go through
+    /// AllocateAligned and smaller ones through new. A count of zero yields null with no
+    /// allocation, and the matching free must take the same path by size.
     /// </summary>
     internal static unsafe FactorEnrollmentPropertyAdapter* FactorPropertyAllocate(std.vr* s, uint _Count) {
         uint byteCount = _Count * FactorPropertySize;
@@ -255,7 +255,7 @@ internal partial class Module1 {
         }
         void* block;
         if (byteCount >= 4096u) {
-            block = bbk(byteCount);
+            block = AllocateAligned(byteCount);
         } else if (byteCount != 0u) {
             block = @new(byteCount);
         } else {
@@ -278,13 +278,13 @@ internal partial class Module1 {
     internal static unsafe FactorEnrollmentPropertyAdapter** FactorPropertyMyEndConst(std.vs* s) {
         return (FactorEnrollmentPropertyAdapter**)((byte*)s + 8);
     }
-    internal static unsafe std.vn* GetFactorEnrollmentDataActionPtrConstruct(std.vn* s, GetFactorEnrollmentDataAction* _Px) {
+    internal static unsafe std.GetFactorEnrollmentDataActionPtr* GetFactorEnrollmentDataActionPtrConstruct(std.GetFactorEnrollmentDataActionPtr* s, GetFactorEnrollmentDataAction* _Px) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         cmx(s, _Px, new std.cf());
         return s;
     }
-    internal static unsafe GetFactorEnrollmentDataAction* GetFactorEnrollmentDataActionPtrGet(std.vn* s) {
+    internal static unsafe GetFactorEnrollmentDataAction* GetFactorEnrollmentDataActionPtrGet(std.GetFactorEnrollmentDataActionPtr* s) {
         return *(GetFactorEnrollmentDataAction**)s;
     }
     internal static unsafe std.vs* FactorPropertyVectorAllocConstructWithAllocator(std.vs* s, std.vr* _Al) {
@@ -320,12 +320,12 @@ internal partial class Module1 {
         }
         return result;
     }
-    internal static unsafe std.vp* GetFactorEnrollmentDataActionPtrBaseConstruct(std.vp* s) {
+    internal static unsafe std.GetFactorEnrollmentDataActionPtrBase* GetFactorEnrollmentDataActionPtrBaseConstruct(std.GetFactorEnrollmentDataActionPtrBase* s) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         return s;
     }
-    internal static unsafe GetFactorEnrollmentDataAction* GetFactorEnrollmentDataActionPtrBaseGet(std.vp* s) {
+    internal static unsafe GetFactorEnrollmentDataAction* GetFactorEnrollmentDataActionPtrBaseGet(std.GetFactorEnrollmentDataActionPtrBase* s) {
         return *(GetFactorEnrollmentDataAction**)s;
     }
     internal static unsafe std.vu* FactorPropertyVectorValConstruct(std.vu* s) {
@@ -356,9 +356,9 @@ internal partial class Module1 {
     internal static unsafe int FactorPropertyDistance(FactorEnrollmentPropertyAdapter** _First, FactorEnrollmentPropertyAdapter** _Last) {
         return (int)((byte*)*_Last - (byte*)*_First) / (int)FactorPropertySize;
     }
-    internal static unsafe void GetFactorEnrollmentDataActionRefCountDestroy(std.vv* s) {
+    internal static unsafe void GetFactorEnrollmentDataActionRefCountDestroy(std.GetFactorEnrollmentDataActionRefCount* s) {
     }
-    internal static unsafe void GetFactorEnrollmentDataActionPtrSetPtrRep(std.vn* s, GetFactorEnrollmentDataAction* _Px, std._Ref_count_base* _Rx) {
+    internal static unsafe void GetFactorEnrollmentDataActionPtrSetPtrRep(std.GetFactorEnrollmentDataActionPtr* s, GetFactorEnrollmentDataAction* _Px, std._Ref_count_base* _Rx) {
         *(GetFactorEnrollmentDataAction**)s = _Px;
         *(std._Ref_count_base**)((byte*)s + 4) = _Rx;
     }
@@ -398,11 +398,11 @@ internal partial class Module1 {
         *(std.vr**)((byte*)s + 8) = _Al_;
         return s;
     }
-    internal static unsafe void GetFactorEnrollmentDataActionPtrBaseSetPtrRep(std.vp* s, GetFactorEnrollmentDataAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
+    internal static unsafe void GetFactorEnrollmentDataActionPtrBaseSetPtrRep(std.GetFactorEnrollmentDataActionPtrBase* s, GetFactorEnrollmentDataAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
         *(GetFactorEnrollmentDataAction**)s = _Other_ptr;
         *(std._Ref_count_base**)((byte*)s + 4) = _Other_rep;
     }
-    internal static unsafe void GetFactorEnrollmentDataActionPtrSetPtrRepAndEnableShared(std.vn* _This, GetFactorEnrollmentDataAction* _Ptr) {
+    internal static unsafe void GetFactorEnrollmentDataActionPtrSetPtrRepAndEnableShared(std.GetFactorEnrollmentDataActionPtr* _This, GetFactorEnrollmentDataAction* _Ptr) {
     }
     /// <summary>
     /// last advances by 48 only after coc returns. An element that fails to construct is therefore
@@ -413,7 +413,7 @@ internal partial class Module1 {
         coc(*last, value);
         *last = (FactorEnrollmentPropertyAdapter*)((byte*)*last + FactorPropertySize);
     }
-    internal static unsafe void GetFactorEnrollmentDataActionPtrEnableShared(std.vn* ptr, GetFactorEnrollmentDataAction* action, std.cf tag) {
+    internal static unsafe void GetFactorEnrollmentDataActionPtrEnableShared(std.GetFactorEnrollmentDataActionPtr* ptr, GetFactorEnrollmentDataAction* action, std.cf tag) {
     }
     internal static unsafe FactorEnrollmentPropertyAdapter* FactorPropertyForward(FactorEnrollmentPropertyAdapter* _Arg) {
         return _Arg;
@@ -422,276 +422,276 @@ internal partial class Module1 {
         coc(_Ptr, value);
     }
 
-    internal static unsafe void* GetUsersActionPtrDelete(std.wh* s, uint flags) {
+    internal static unsafe void* GetUsersActionPtrDelete(std.GetUsersActionPtr* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         if ((flags & 1u) != 0u) {
             delete(s, 8u);
         }
         return s;
     }
-    internal static unsafe void GetUsersActionPtrRelease(std.wh* s) {
+    internal static unsafe void GetUsersActionPtrRelease(std.GetUsersActionPtr* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe void GetUsersActionPtrBaseRelease(std.wi* s) {
+    internal static unsafe void GetUsersActionPtrBaseRelease(std.GetUsersActionPtrBase* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe std.wh* GetUsersActionPtrConstruct(std.wh* s, GetUsersAction* _Px) {
+    internal static unsafe std.GetUsersActionPtr* GetUsersActionPtrConstruct(std.GetUsersActionPtr* s, GetUsersAction* _Px) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         coq(s, _Px, new std.cf());
         return s;
     }
-    internal static unsafe GetUsersAction* GetUsersActionPtrGet(std.wh* s) {
+    internal static unsafe GetUsersAction* GetUsersActionPtrGet(std.GetUsersActionPtr* s) {
         return *(GetUsersAction**)s;
     }
-    internal static unsafe std.wi* GetUsersActionPtrBaseConstruct(std.wi* s) {
+    internal static unsafe std.GetUsersActionPtrBase* GetUsersActionPtrBaseConstruct(std.GetUsersActionPtrBase* s) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         return s;
     }
-    internal static unsafe GetUsersAction* GetUsersActionPtrBaseGet(std.wi* s) {
+    internal static unsafe GetUsersAction* GetUsersActionPtrBaseGet(std.GetUsersActionPtrBase* s) {
         return *(GetUsersAction**)s;
     }
-    internal static unsafe void GetUsersActionRefCountDestroy(std.wj* s) {
+    internal static unsafe void GetUsersActionRefCountDestroy(std.GetUsersActionRefCount* s) {
     }
-    internal static unsafe void GetUsersActionPtrSetPtrRep(std.wh* s, GetUsersAction* _Px, std._Ref_count_base* _Rx) {
+    internal static unsafe void GetUsersActionPtrSetPtrRep(std.GetUsersActionPtr* s, GetUsersAction* _Px, std._Ref_count_base* _Rx) {
         *(GetUsersAction**)s = _Px;
         *(std._Ref_count_base**)((byte*)s + 4) = _Rx;
     }
-    internal static unsafe void GetUsersActionPtrBaseSetPtrRep(std.wi* s, GetUsersAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
+    internal static unsafe void GetUsersActionPtrBaseSetPtrRep(std.GetUsersActionPtrBase* s, GetUsersAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
         *(GetUsersAction**)s = _Other_ptr;
         *(std._Ref_count_base**)((byte*)s + 4) = _Other_rep;
     }
-    internal static unsafe void GetUsersActionPtrSetPtrRepAndEnableShared(std.wh* _This, GetUsersAction* _Ptr) {
+    internal static unsafe void GetUsersActionPtrSetPtrRepAndEnableShared(std.GetUsersActionPtr* _This, GetUsersAction* _Ptr) {
     }
-    internal static unsafe void GetUsersActionPtrEnableShared(std.wh* ptr, GetUsersAction* action, std.cf tag) {
+    internal static unsafe void GetUsersActionPtrEnableShared(std.GetUsersActionPtr* ptr, GetUsersAction* action, std.cf tag) {
     }
 
-    internal static unsafe void* GetFactorEnrollmentParametersActionPtrDelete(std.wt* s, uint flags) {
+    internal static unsafe void* GetFactorEnrollmentParametersActionPtrDelete(std.GetFactorEnrollmentParametersActionPtr* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         if ((flags & 1u) != 0u) {
             delete(s, 8u);
         }
         return s;
     }
-    internal static unsafe void GetFactorEnrollmentParametersActionPtrRelease(std.wt* s) {
+    internal static unsafe void GetFactorEnrollmentParametersActionPtrRelease(std.GetFactorEnrollmentParametersActionPtr* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe void GetFactorEnrollmentParametersActionPtrBaseRelease(std.wu* s) {
+    internal static unsafe void GetFactorEnrollmentParametersActionPtrBaseRelease(std.GetFactorEnrollmentParametersActionPtrBase* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe std.wt* GetFactorEnrollmentParametersActionPtrConstruct(std.wt* s, GetFactorEnrollmentParametersAction* _Px) {
+    internal static unsafe std.GetFactorEnrollmentParametersActionPtr* GetFactorEnrollmentParametersActionPtrConstruct(std.GetFactorEnrollmentParametersActionPtr* s, GetFactorEnrollmentParametersAction* _Px) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         cpo(s, _Px, new std.cf());
         return s;
     }
-    internal static unsafe GetFactorEnrollmentParametersAction* GetFactorEnrollmentParametersActionPtrGet(std.wt* s) {
+    internal static unsafe GetFactorEnrollmentParametersAction* GetFactorEnrollmentParametersActionPtrGet(std.GetFactorEnrollmentParametersActionPtr* s) {
         return *(GetFactorEnrollmentParametersAction**)s;
     }
-    internal static unsafe std.wu* GetFactorEnrollmentParametersActionPtrBaseConstruct(std.wu* s) {
+    internal static unsafe std.GetFactorEnrollmentParametersActionPtrBase* GetFactorEnrollmentParametersActionPtrBaseConstruct(std.GetFactorEnrollmentParametersActionPtrBase* s) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         return s;
     }
-    internal static unsafe GetFactorEnrollmentParametersAction* GetFactorEnrollmentParametersActionPtrBaseGet(std.wu* s) {
+    internal static unsafe GetFactorEnrollmentParametersAction* GetFactorEnrollmentParametersActionPtrBaseGet(std.GetFactorEnrollmentParametersActionPtrBase* s) {
         return *(GetFactorEnrollmentParametersAction**)s;
     }
-    internal static unsafe void GetFactorEnrollmentParametersActionRefCountDestroy(std.wv* s) {
+    internal static unsafe void GetFactorEnrollmentParametersActionRefCountDestroy(std.GetFactorEnrollmentParametersActionRefCount* s) {
     }
-    internal static unsafe void GetFactorEnrollmentParametersActionPtrSetPtrRep(std.wt* s, GetFactorEnrollmentParametersAction* _Px, std._Ref_count_base* _Rx) {
+    internal static unsafe void GetFactorEnrollmentParametersActionPtrSetPtrRep(std.GetFactorEnrollmentParametersActionPtr* s, GetFactorEnrollmentParametersAction* _Px, std._Ref_count_base* _Rx) {
         *(GetFactorEnrollmentParametersAction**)s = _Px;
         *(std._Ref_count_base**)((byte*)s + 4) = _Rx;
     }
-    internal static unsafe void GetFactorEnrollmentParametersActionPtrBaseSetPtrRep(std.wu* s, GetFactorEnrollmentParametersAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
+    internal static unsafe void GetFactorEnrollmentParametersActionPtrBaseSetPtrRep(std.GetFactorEnrollmentParametersActionPtrBase* s, GetFactorEnrollmentParametersAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
         *(GetFactorEnrollmentParametersAction**)s = _Other_ptr;
         *(std._Ref_count_base**)((byte*)s + 4) = _Other_rep;
     }
-    internal static unsafe void GetFactorEnrollmentParametersActionPtrSetPtrRepAndEnableShared(std.wt* _This, GetFactorEnrollmentParametersAction* _Ptr) {
+    internal static unsafe void GetFactorEnrollmentParametersActionPtrSetPtrRepAndEnableShared(std.GetFactorEnrollmentParametersActionPtr* _This, GetFactorEnrollmentParametersAction* _Ptr) {
     }
-    internal static unsafe void GetFactorEnrollmentParametersActionPtrEnableShared(std.wt* ptr, GetFactorEnrollmentParametersAction* action, std.cf tag) {
+    internal static unsafe void GetFactorEnrollmentParametersActionPtrEnableShared(std.GetFactorEnrollmentParametersActionPtr* ptr, GetFactorEnrollmentParametersAction* action, std.cf tag) {
     }
 
-    internal static unsafe void* NoopActionPtrDelete(std.xe* s, uint flags) {
+    internal static unsafe void* NoopActionPtrDelete(std.NoopActionPtr* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         if ((flags & 1u) != 0u) {
             delete(s, 8u);
         }
         return s;
     }
-    internal static unsafe void NoopActionPtrRelease(std.xe* s) {
+    internal static unsafe void NoopActionPtrRelease(std.NoopActionPtr* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe void NoopActionPtrBaseRelease(std.xf* s) {
+    internal static unsafe void NoopActionPtrBaseRelease(std.NoopActionPtrBase* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe std.xe* NoopActionPtrConstruct(std.xe* s, NoopAction* _Px) {
+    internal static unsafe std.NoopActionPtr* NoopActionPtrConstruct(std.NoopActionPtr* s, NoopAction* _Px) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         cqi(s, _Px, new std.cf());
         return s;
     }
-    internal static unsafe std.xf* NoopActionPtrBaseConstruct(std.xf* s) {
+    internal static unsafe std.NoopActionPtrBase* NoopActionPtrBaseConstruct(std.NoopActionPtrBase* s) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         return s;
     }
-    internal static unsafe void NoopActionRefCountDestroy(std.xg* s) {
+    internal static unsafe void NoopActionRefCountDestroy(std.NoopActionRefCount* s) {
     }
-    internal static unsafe void NoopActionPtrSetPtrRep(std.xe* s, NoopAction* _Px, std._Ref_count_base* _Rx) {
+    internal static unsafe void NoopActionPtrSetPtrRep(std.NoopActionPtr* s, NoopAction* _Px, std._Ref_count_base* _Rx) {
         *(NoopAction**)s = _Px;
         *(std._Ref_count_base**)((byte*)s + 4) = _Rx;
     }
-    internal static unsafe void NoopActionPtrBaseSetPtrRep(std.xf* s, NoopAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
+    internal static unsafe void NoopActionPtrBaseSetPtrRep(std.NoopActionPtrBase* s, NoopAction* _Other_ptr, std._Ref_count_base* _Other_rep) {
         *(NoopAction**)s = _Other_ptr;
         *(std._Ref_count_base**)((byte*)s + 4) = _Other_rep;
     }
-    internal static unsafe void NoopActionPtrSetPtrRepAndEnableShared(std.xe* _This, NoopAction* _Ptr) {
+    internal static unsafe void NoopActionPtrSetPtrRepAndEnableShared(std.NoopActionPtr* _This, NoopAction* _Ptr) {
     }
-    internal static unsafe void NoopActionPtrEnableShared(std.xe* ptr, NoopAction* action, std.cf tag) {
+    internal static unsafe void NoopActionPtrEnableShared(std.NoopActionPtr* ptr, NoopAction* action, std.cf tag) {
     }
 
-    internal static unsafe void* ProofedUnenrollFactorPtrDelete(std.xp* s, uint flags) {
+    internal static unsafe void* ProofedUnenrollFactorPtrDelete(std.ProofedUnenrollFactorPtr* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         if ((flags & 1u) != 0u) {
             delete(s, 8u);
         }
         return s;
     }
-    internal static unsafe void ProofedUnenrollFactorPtrRelease(std.xp* s) {
+    internal static unsafe void ProofedUnenrollFactorPtrRelease(std.ProofedUnenrollFactorPtr* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe void ProofedUnenrollFactorPtrBaseRelease(std.xq* s) {
+    internal static unsafe void ProofedUnenrollFactorPtrBaseRelease(std.ProofedUnenrollFactorPtrBase* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe std.xp* ProofedUnenrollFactorPtrConstruct(std.xp* s, ProofedUnenrollFactor* _Px) {
+    internal static unsafe std.ProofedUnenrollFactorPtr* ProofedUnenrollFactorPtrConstruct(std.ProofedUnenrollFactorPtr* s, ProofedUnenrollFactor* _Px) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         crd(s, _Px, new std.cf());
         return s;
     }
-    internal static unsafe std.xq* ProofedUnenrollFactorPtrBaseConstruct(std.xq* s) {
+    internal static unsafe std.ProofedUnenrollFactorPtrBase* ProofedUnenrollFactorPtrBaseConstruct(std.ProofedUnenrollFactorPtrBase* s) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         return s;
     }
-    internal static unsafe void ProofedUnenrollFactorRefCountDestroy(std.xr* s) {
+    internal static unsafe void ProofedUnenrollFactorRefCountDestroy(std.ProofedUnenrollFactorRefCount* s) {
     }
-    internal static unsafe void ProofedUnenrollFactorPtrSetPtrRep(std.xp* s, ProofedUnenrollFactor* _Px, std._Ref_count_base* _Rx) {
+    internal static unsafe void ProofedUnenrollFactorPtrSetPtrRep(std.ProofedUnenrollFactorPtr* s, ProofedUnenrollFactor* _Px, std._Ref_count_base* _Rx) {
         *(ProofedUnenrollFactor**)s = _Px;
         *(std._Ref_count_base**)((byte*)s + 4) = _Rx;
     }
-    internal static unsafe void ProofedUnenrollFactorPtrBaseSetPtrRep(std.xq* s, ProofedUnenrollFactor* _Other_ptr, std._Ref_count_base* _Other_rep) {
+    internal static unsafe void ProofedUnenrollFactorPtrBaseSetPtrRep(std.ProofedUnenrollFactorPtrBase* s, ProofedUnenrollFactor* _Other_ptr, std._Ref_count_base* _Other_rep) {
         *(ProofedUnenrollFactor**)s = _Other_ptr;
         *(std._Ref_count_base**)((byte*)s + 4) = _Other_rep;
     }
-    internal static unsafe void ProofedUnenrollFactorPtrSetPtrRepAndEnableShared(std.xp* _This, ProofedUnenrollFactor* _Ptr) {
+    internal static unsafe void ProofedUnenrollFactorPtrSetPtrRepAndEnableShared(std.ProofedUnenrollFactorPtr* _This, ProofedUnenrollFactor* _Ptr) {
     }
-    internal static unsafe void ProofedUnenrollFactorPtrEnableShared(std.xp* ptr, ProofedUnenrollFactor* action, std.cf tag) {
+    internal static unsafe void ProofedUnenrollFactorPtrEnableShared(std.ProofedUnenrollFactorPtr* ptr, ProofedUnenrollFactor* action, std.cf tag) {
     }
 
-    internal static unsafe void* ProofedUnenrollPtdFactorPtrDelete(std.ya* s, uint flags) {
+    internal static unsafe void* ProofedUnenrollPtdFactorPtrDelete(std.ProofedUnenrollPtdFactorPtr* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         if ((flags & 1u) != 0u) {
             delete(s, 8u);
         }
         return s;
     }
-    internal static unsafe void ProofedUnenrollPtdFactorPtrRelease(std.ya* s) {
+    internal static unsafe void ProofedUnenrollPtdFactorPtrRelease(std.ProofedUnenrollPtdFactorPtr* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe void ProofedUnenrollPtdFactorPtrBaseRelease(std.yb* s) {
+    internal static unsafe void ProofedUnenrollPtdFactorPtrBaseRelease(std.ProofedUnenrollPtdFactorPtrBase* s) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
     }
-    internal static unsafe std.ya* ProofedUnenrollPtdFactorPtrConstruct(std.ya* s, ProofedUnenrollPtdFactor* _Px) {
+    internal static unsafe std.ProofedUnenrollPtdFactorPtr* ProofedUnenrollPtdFactorPtrConstruct(std.ProofedUnenrollPtdFactorPtr* s, ProofedUnenrollPtdFactor* _Px) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         csa(s, _Px, new std.cf());
         return s;
     }
-    internal static unsafe ProofedUnenrollPtdFactor* ProofedUnenrollPtdFactorPtrGet(std.ya* s) {
+    internal static unsafe ProofedUnenrollPtdFactor* ProofedUnenrollPtdFactorPtrGet(std.ProofedUnenrollPtdFactorPtr* s) {
         return *(ProofedUnenrollPtdFactor**)s;
     }
     /// <summary>
     /// Both slots of the target reference are nulled before csb fills it from _Other, so the target
     /// starts empty whatever memory it held before.
     /// </summary>
-    internal static unsafe std.bk* ProofedUnenrollPtdFactorPtrConvert(std.bk* s, std.ya* _Other) {
+    internal static unsafe std.bk* ProofedUnenrollPtdFactorPtrConvert(std.bk* s, std.ProofedUnenrollPtdFactorPtr* _Other) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         csb((std.er*)s, _Other);
         return s;
     }
-    internal static unsafe std.yb* ProofedUnenrollPtdFactorPtrBaseConstruct(std.yb* s) {
+    internal static unsafe std.ProofedUnenrollPtdFactorPtrBase* ProofedUnenrollPtdFactorPtrBaseConstruct(std.ProofedUnenrollPtdFactorPtrBase* s) {
         *(void**)s = null;
         *(void**)((byte*)s + 4) = null;
         return s;
     }
-    internal static unsafe ProofedUnenrollPtdFactor* ProofedUnenrollPtdFactorPtrBaseGet(std.yb* s) {
+    internal static unsafe ProofedUnenrollPtdFactor* ProofedUnenrollPtdFactorPtrBaseGet(std.ProofedUnenrollPtdFactorPtrBase* s) {
         return *(ProofedUnenrollPtdFactor**)s;
     }
-    internal static unsafe void ProofedUnenrollPtdFactorRefCountDestroy(std.yc* s) {
+    internal static unsafe void ProofedUnenrollPtdFactorRefCountDestroy(std.ProofedUnenrollPtdFactorRefCount* s) {
     }
-    internal static unsafe void ProofedUnenrollPtdFactorPtrSetPtrRep(std.ya* s, ProofedUnenrollPtdFactor* _Px, std._Ref_count_base* _Rx) {
+    internal static unsafe void ProofedUnenrollPtdFactorPtrSetPtrRep(std.ProofedUnenrollPtdFactorPtr* s, ProofedUnenrollPtdFactor* _Px, std._Ref_count_base* _Rx) {
         *(ProofedUnenrollPtdFactor**)s = _Px;
         *(std._Ref_count_base**)((byte*)s + 4) = _Rx;
     }
-    internal static unsafe void ProofedUnenrollPtdFactorPtrBaseSetPtrRep(std.yb* s, ProofedUnenrollPtdFactor* _Other_ptr, std._Ref_count_base* _Other_rep) {
+    internal static unsafe void ProofedUnenrollPtdFactorPtrBaseSetPtrRep(std.ProofedUnenrollPtdFactorPtrBase* s, ProofedUnenrollPtdFactor* _Other_ptr, std._Ref_count_base* _Other_rep) {
         *(ProofedUnenrollPtdFactor**)s = _Other_ptr;
         *(std._Ref_count_base**)((byte*)s + 4) = _Other_rep;
     }
-    internal static unsafe void ProofedUnenrollPtdFactorPtrSetPtrRepAndEnableShared(std.ya* _This, ProofedUnenrollPtdFactor* _Ptr) {
+    internal static unsafe void ProofedUnenrollPtdFactorPtrSetPtrRepAndEnableShared(std.ProofedUnenrollPtdFactorPtr* _This, ProofedUnenrollPtdFactor* _Ptr) {
     }
-    internal static unsafe void ProofedUnenrollPtdFactorPtrEnableShared(std.ya* ptr, ProofedUnenrollPtdFactor* action, std.cf tag) {
+    internal static unsafe void ProofedUnenrollPtdFactorPtrEnableShared(std.ProofedUnenrollPtdFactorPtr* ptr, ProofedUnenrollPtdFactor* action, std.cf tag) {
     }
 
-    internal static unsafe void CallbackFunctionDestroy(std.yn* s) {
-        css((std.yo*)s);
+    internal static unsafe void CallbackFunctionDestroy(std.CallbackFunction* s) {
+        css((std.CallbackFuncClass*)s);
     }
     /// <summary>
     /// Same release-then-optional-free order as the other reference deleters. Bit 0 of flags frees
@@ -700,45 +700,45 @@ internal partial class Module1 {
     internal static unsafe void* HolderPtrDelete(std.oa* s, uint flags) {
         uint rep = *(uint*)((byte*)s + 4);
         if (rep != 0u) {
-            aui(rep);
+            ReleaseRefCount(rep);
         }
         if ((flags & 1u) != 0u) {
             delete(s, 8u);
         }
         return s;
     }
-    internal static unsafe void CallbackFuncClassDestroy(std.yo* s) {
+    internal static unsafe void CallbackFuncClassDestroy(std.CallbackFuncClass* s) {
         css(s);
     }
     /// <summary>
     /// Slot 36 holds the pointer to the stored callable, and null means no callable. The storage
     /// before it starts at offset 0 of the same object.
     /// </summary>
-    internal static unsafe std.yo* CallbackFuncClassConstruct(std.yo* s) {
-        *(std.yp**)((byte*)s + 36) = null;
+    internal static unsafe std.CallbackFuncClass* CallbackFuncClassConstruct(std.CallbackFuncClass* s) {
+        *(std.CallbackFuncBase**)((byte*)s + 36) = null;
         return s;
     }
-    internal static unsafe void* CallbackGetSpace(std.yo* s) {
-        return (void*)s;
+    internal static unsafe void* CallbackGetSpace(std.CallbackFuncClass* s) {
+        return s;
     }
-    internal static unsafe void CallbackSetImpl(std.yo* s, std.yp* _Ptr) {
-        *(std.yp**)((byte*)s + 36) = _Ptr;
+    internal static unsafe void CallbackSetImpl(std.CallbackFuncClass* s, std.CallbackFuncBase* _Ptr) {
+        *(std.CallbackFuncBase**)((byte*)s + 36) = _Ptr;
     }
-    internal static unsafe std.yp* CallbackGetImpl(std.yo* s) {
-        return *(std.yp**)((byte*)s + 36);
+    internal static unsafe std.CallbackFuncBase* CallbackGetImpl(std.CallbackFuncClass* s) {
+        return *(std.CallbackFuncBase**)((byte*)s + 36);
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool CallbackIsLocal(std.yo* s) {
+    internal static unsafe bool CallbackIsLocal(std.CallbackFuncClass* s) {
         // The callable counts as local when the pointer at offset 36 points back into this
         // object's own storage. Callables held elsewhere do not match.
-        return *(std.yp**)((byte*)s + 36) == (std.yp*)s;
+        return *(std.CallbackFuncBase**)((byte*)s + 36) == (std.CallbackFuncBase*)s;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool CallbackIsEmpty(std.yo* s) {
-        return *(std.yp**)((byte*)s + 36) == null;
+    internal static unsafe bool CallbackIsEmpty(std.CallbackFuncClass* s) {
+        return *(std.CallbackFuncBase**)((byte*)s + 36) == null;
     }
-    internal static unsafe void* CallbackGetSpaceConst(std.yo* s) {
-        return (void*)s;
+    internal static unsafe void* CallbackGetSpaceConst(std.CallbackFuncClass* s) {
+        return s;
     }
 
     internal static unsafe GALDEZO.MFA.Adapter.c.__l2.ym* HandlerLambdaForward(GALDEZO.MFA.Adapter.c.__l2.ym* _Arg) {
@@ -768,7 +768,7 @@ internal partial class Module1 {
     internal static unsafe GALDEZO.MFA.Adapter.c.__l2.ym* HandlerLambdaMove(GALDEZO.MFA.Adapter.c.__l2.ym* _Val) {
         return _Val;
     }
-    internal static unsafe std.yp* CallbackFuncBaseMove(std.yp* s) {
+    internal static unsafe std.CallbackFuncBase* CallbackFuncBaseMove(std.CallbackFuncBase* s) {
         return s;
     }
     internal static unsafe uint* UIntForward(uint* _Arg) {
@@ -804,11 +804,11 @@ internal partial class Module1 {
         return true;
     }
     /// <summary>
-    /// Runs cxq on the lambda held at offset 4 without freeing the block. Freeing is left to
-    /// WorkerLambdaImplDeleteThis.
+    /// Runs NativeZaOperation on the lambda held at offset 4 without freeing the block. Freeing is
+    /// left to WorkerLambdaImplDeleteThis.
     /// </summary>
     internal static unsafe void WorkerLambdaImplDestroyCallable(std.zb* s) {
-        cxq((GALDEZO.MFA.Adapter.e.__l2.za*)((byte*)s + 4));
+        NativeZaOperation((GALDEZO.MFA.Adapter.e.__l2.za*)((byte*)s + 4));
     }
     internal static unsafe GALDEZO.MFA.Adapter.e.__l2.za* WorkerLambdaAddress(GALDEZO.MFA.Adapter.e.__l2.za* _Arg) {
         return _Arg;
@@ -824,7 +824,7 @@ internal partial class Module1 {
         return true;
     }
     internal static unsafe void WorkerLambdaDestroy(GALDEZO.MFA.Adapter.e.__l2.za* s) {
-        cxq(s);
+        NativeZaOperation(s);
     }
     internal static unsafe GALDEZO.MFA.Adapter.e.__l2.za* WorkerLambdaUnwrap(GALDEZO.MFA.Adapter.e.__l2.za* _Arg) {
         return _Arg;
@@ -833,9 +833,9 @@ internal partial class Module1 {
         return _Arg;
     }
     internal static unsafe void WorkerLambdaAllocatorDestroy(GALDEZO.MFA.Adapter.e.__l2.za* _Obj) {
-        cxq(_Obj);
+        NativeZaOperation(_Obj);
     }
     internal static unsafe void WorkerLambdaDestroyInPlace(GALDEZO.MFA.Adapter.e.__l2.za* _Obj) {
-        cxq(_Obj);
+        NativeZaOperation(_Obj);
     }
 }

@@ -35,14 +35,14 @@ internal partial class Module1
 	/// Sets the string to empty in its inline buffer: size 0 at offset 16, capacity 15 at offset
 	/// 20, and a terminating zero in the first byte.
 	/// </summary>
-	internal static unsafe void ayk(std.cz* s)
+	internal static unsafe void InitEmptyString(std.cz* s)
 	{
 		*(int*)((ulong)s + 16uL) = 0;
 		*(int*)((ulong)s + 20uL) = 15;
 		*(sbyte*)s = 0;
 	}
 
-	internal static unsafe uint ayl(std.cz* A_0)
+	internal static unsafe uint StringMaxSize(std.cz* A_0)
 	{
 		return int.MaxValue;
 	}
@@ -51,12 +51,12 @@ internal partial class Module1
 	/// Returns _Right when the values are equal or _Right is larger, so ties go to the second
 	/// argument.
 	/// </summary>
-	internal static unsafe uint* aym(uint* _Left, uint* _Right)
+	internal static unsafe uint* MaxOf(uint* _Left, uint* _Right)
 	{
 		return ((*_Left >= *_Right) ? _Left : _Right);
 	}
 
-	internal static unsafe uint ayn(std.cz* s)
+	internal static unsafe uint StringSize(std.cz* s)
 	{
 		return (uint)(*(int*)((ulong)s + 16uL));
 	}
@@ -82,8 +82,7 @@ internal partial class Module1
 
 	internal static unsafe sbyte* ayr(std.fi* s, uint _Count)
 	{
-		void* result = ((_Count >= 4096u) ? bbk(_Count) : ((_Count == 0) ? null : (void*)@new(_Count)));
-		return (sbyte*)result;
+		return (sbyte*)((_Count >= 4096u) ? AllocateAligned(_Count) : ((_Count == 0) ? null : @new(_Count)));
 	}
 
 	internal static unsafe void* ayt(std.dn* s)
@@ -149,7 +148,7 @@ internal partial class Module1
 		return (std.fi*)s;
 	}
 
-	internal static unsafe uint azc(std.dt* s)
+	internal static unsafe uint VectorCapacity(std.dt* s)
 	{
 		return (uint)(*(int*)((ulong)s + 8uL) - *(int*)s);
 	}
@@ -174,7 +173,7 @@ internal partial class Module1
 		return (std.fi*)s;
 	}
 
-	internal static unsafe uint azf(std.fi* A_0)
+	internal static unsafe uint CharAllocatorMaxSize(std.fi* A_0)
 	{
 		return uint.MaxValue;
 	}
@@ -207,7 +206,7 @@ internal partial class Module1
 	/// <summary>
 	/// Returns _Left on a tie, so the first argument wins when the values are equal.
 	/// </summary>
-	internal static unsafe uint* azi(uint* _Left, uint* _Right)
+	internal static unsafe uint* MinOf(uint* _Left, uint* _Right)
 	{
 		return ((*_Right >= *_Left) ? _Left : _Right);
 	}
@@ -299,9 +298,9 @@ internal partial class Module1
 		*(int*)_Ptr = *(int*)s;
 	}
 
-	internal static unsafe void* bag(uint _Bytes)
+	internal static unsafe void* AllocateBytes(uint _Bytes)
 	{
-		return (_Bytes >= 4096) ? bbk(_Bytes) : ((_Bytes == 0) ? null : (void*)@new(_Bytes));
+		return (_Bytes >= 4096) ? AllocateAligned(_Bytes) : ((_Bytes == 0) ? null : @new(_Bytes));
 	}
 
 	internal static unsafe void bai(galdezo.mfa.adapter.IActionHandler** _Left, galdezo.mfa.adapter.IActionHandler** _Right)
@@ -339,7 +338,7 @@ internal partial class Module1
 	/// Computes the new capacity for a byte buffer: grows by half the current capacity, but never
 	/// to less than _Newsize.
 	/// </summary>
-	internal static unsafe uint baq(std.dt* s, uint _Newsize)
+	internal static unsafe uint VectorCalculateGrowth(std.dt* s, uint _Newsize)
 	{
 		uint num = (uint)(*(int*)((ulong)s + 8uL) - *(int*)s);
 		uint result = _Newsize;
@@ -362,7 +361,7 @@ internal partial class Module1
 		bbn(_First, _Last, _Dest, allocator);
 	}
 
-	internal static unsafe uint bas(std.dt* s)
+	internal static unsafe uint VectorMaxSize(std.dt* s)
 	{
 		return int.MaxValue;
 	}
@@ -430,7 +429,7 @@ internal partial class Module1
 	/// Allocates at least _Bytes with the returned block aligned to 32 bytes; requests of 4096
 	/// bytes or more are routed here by the callers.
 	/// </summary>
-	internal static unsafe void* bbk(uint _Bytes)
+	internal static unsafe void* AllocateAligned(uint _Bytes)
 	{
 		// Adds 35 bytes of slack: up to 31 to reach a 32-byte boundary plus 4 to store the
 		// original pointer just below the aligned block.
@@ -491,7 +490,7 @@ internal partial class Module1
 	/// capacity, allocates storage and points start and last at it with end at start + capacity.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool bbu(std.dt* s, uint _Newcapacity)
+	internal static unsafe bool VectorBuy(std.dt* s, uint _Newcapacity)
 	{
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
@@ -504,9 +503,9 @@ internal partial class Module1
 			{
 				bao();
 			}
-			// Unlike bag, a zero size never reaches here, so no null branch is needed; 4096 bytes
-			// and above use the 32-byte aligned path.
-			void* argument = ((_Newcapacity >= 4096) ? bbk(_Newcapacity) : (void*)@new(_Newcapacity));
+			// Unlike AllocateBytes, a zero size never reaches here, so no null branch is needed;
+			// 4096 bytes and above use the 32-byte aligned path.
+			void* argument = ((_Newcapacity >= 4096) ? AllocateAligned(_Newcapacity) : @new(_Newcapacity));
 			*(void**)s = *(void**)((ulong)s + 4uL) = argument;
 			*(int*)((ulong)s + 8uL) = (int)((ulong)argument + (ulong)_Newcapacity);
 			result = true;
@@ -543,7 +542,7 @@ internal partial class Module1
 
 	internal static unsafe void bcc(std.gq* s, int* t)
 	{
-		cwy((GALDEZO.MFA.Adapter.d.__l3.dm*)((ulong)s + 4uL), *t);
+		NativeDmOperation((GALDEZO.MFA.Adapter.d.__l3.dm*)((ulong)s + 4uL), *t);
 	}
 
 	internal static unsafe GALDEZO.MFA.Adapter.d.__l3.dm* bcd(GALDEZO.MFA.Adapter.d.__l3.dm* _Arg)
@@ -617,7 +616,7 @@ internal partial class Module1
 
 	internal static unsafe void bcv(GALDEZO.MFA.Adapter.d.__l3.dm* s, int* t)
 	{
-		cwy(s, *t);
+		NativeDmOperation(s, *t);
 	}
 
 	internal static unsafe sbyte* bcw(sbyte* _First, sbyte* _Last, sbyte* _Dest)
@@ -639,7 +638,7 @@ internal partial class Module1
 
 	internal static unsafe void bcz(GALDEZO.MFA.Adapter.d.__l3.dm* _Obj, int* s)
 	{
-		cwy(_Obj, *s);
+		NativeDmOperation(_Obj, *s);
 	}
 
 	internal static unsafe sbyte* bda(sbyte* _First, sbyte* _Last, sbyte* _Dest, std.fi* A_3, std._Really_trivial_ptr_iterator_tag A_4, std.bq A_5)
@@ -663,7 +662,7 @@ internal partial class Module1
 
 	internal static unsafe void bdd(GALDEZO.MFA.Adapter.d.__l3.dm* _Obj, int* s)
 	{
-		cwy(_Obj, *s);
+		NativeDmOperation(_Obj, *s);
 	}
 
 	internal static unsafe char* wmemmove(char* _S1, char* _S2, uint _N)
@@ -680,7 +679,7 @@ internal partial class Module1
 	/// Starts the control block with one use and one weak count; the weak count stands for the uses
 	/// as a group.
 	/// </summary>
-	internal static unsafe std._Ref_count_base* bdi(std._Ref_count_base* s)
+	internal static unsafe std._Ref_count_base* RefCountConstruct(std._Ref_count_base* s)
 	{
 		*(int*)((ulong)s + 4uL) = 1;
 		*(int*)((ulong)s + 8uL) = 1;
@@ -711,7 +710,7 @@ internal partial class Module1
 		uint num = (uint)(*(int*)((ulong)s + 4uL));
 		if (num != 0)
 		{
-			aui(num);
+			ReleaseRefCount(num);
 		}
 		if ((A_1 & 1) != 0)
 		{
@@ -725,7 +724,7 @@ internal partial class Module1
 		uint num = (uint)(*(int*)((ulong)s + 4uL));
 		if (num != 0)
 		{
-			aui(num);
+			ReleaseRefCount(num);
 		}
 	}
 
@@ -755,24 +754,24 @@ internal partial class Module1
 	/// Element _Pos lies at start + _Pos * 68; for example index 3 is 204 bytes past the first
 	/// record. The index is not checked against the size.
 	/// </summary>
-	internal static unsafe galdezo.mfa.adapter.FactorData* bep(std.lx* s, uint _Pos)
+	internal static unsafe galdezo.mfa.adapter.FactorData* FactorDataVectorAt(std.lx* s, uint _Pos)
 	{
 		return (galdezo.mfa.adapter.FactorData*)((int)(_Pos * 68u) + *(int*)s);
 	}
 
-	internal static unsafe uint beq(std.lx* s)
+	internal static unsafe uint FactorDataVectorSize(std.lx* s)
 	{
-		// Element count is (last - start) / 68; bgx uses end-of-storage instead and so gives the
-		// capacity.
+		// Element count is (last - start) / 68; FactorDataVectorCapacity uses end-of-storage
+		// instead and so gives the capacity.
 		return (uint)(*(int*)((ulong)s + 4uL) - *(int*)s) / 68u;
 	}
 
-	internal static unsafe void ber(std.lx* s)
+	internal static unsafe void FactorDataVectorDestroy(std.lx* s)
 	{
 		bfq(s);
 	}
 
-	internal static unsafe std.lx* bes(std.lx* s)
+	internal static unsafe std.lx* FactorDataVectorConstruct(std.lx* s)
 	{
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
@@ -783,30 +782,31 @@ internal partial class Module1
 	/// <summary>
 	/// Element _Pos lies at start + _Pos * 24; each std.cz record is 24 bytes.
 	/// </summary>
-	internal static unsafe std.cz* bet(std.lb* s, uint _Pos)
+	internal static unsafe std.cz* StringVectorAt(std.lb* s, uint _Pos)
 	{
 		return (std.cz*)((int)(_Pos * 24u) + *(int*)s);
 	}
 
-	internal static unsafe uint beu(std.lb* s)
+	internal static unsafe uint StringVectorSize(std.lb* s)
 	{
 		return (uint)(*(int*)((ulong)s + 4uL) - *(int*)s) / 24u;
 	}
 
-	internal static unsafe void bev(std.lb* s, std.cz* _Val)
+	internal static unsafe void StringVectorPushBack(std.lb* s, std.cz* _Val)
 	{
-		bew(s, _Val);
+		StringVectorEmplaceBack(s, _Val);
 	}
 
 	/// <summary>
-	/// When last and end differ there is spare capacity and the value is built in place by bex;
-	/// otherwise bin appends at last through the reallocating path.
+	/// When last and end differ there is spare capacity and the value is built in place by
+	/// StringVectorEmplaceBackWithUnusedCapacity; otherwise bin appends at last through the
+	/// reallocating path.
 	/// </summary>
-	internal static unsafe std.cz* bew(std.lb* s, std.cz* _Val)
+	internal static unsafe std.cz* StringVectorEmplaceBack(std.lb* s, std.cz* _Val)
 	{
 		if (*(int*)((ulong)s + 8uL) != *(int*)((ulong)s + 4uL))
 		{
-			return bex(s, _Val);
+			return StringVectorEmplaceBackWithUnusedCapacity(s, _Val);
 		}
 		return bin(s, *(int*)((ulong)s + 4uL), _Val);
 	}
@@ -814,7 +814,7 @@ internal partial class Module1
 	/// <summary>
 	/// Builds the copy at last, advances last by one 24-byte record, and returns the new element.
 	/// </summary>
-	internal static unsafe std.cz* bex(std.lb* s, std.cz* _Val)
+	internal static unsafe std.cz* StringVectorEmplaceBackWithUnusedCapacity(std.lb* s, std.cz* _Val)
 	{
 		czz(*(std.cz**)((ulong)s + 4uL), _Val);
 		std.cz* result = (std.cz*)(*(int*)((ulong)s + 4uL));
@@ -822,7 +822,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe void bey(std.lb* s)
+	internal static unsafe void StringVectorDestroy(std.lb* s)
 	{
 		bfx(s);
 	}
@@ -831,7 +831,7 @@ internal partial class Module1
 	/// Takes over all three pointers from _Right and then zeroes _Right, so exactly one of the two
 	/// lists owns the storage and it is released only once.
 	/// </summary>
-	internal static unsafe std.lb* dan(std.lb* s, std.lb* _Right)
+	internal static unsafe std.lb* StringVectorMoveConstruct(std.lb* s, std.lb* _Right)
 	{
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
@@ -845,7 +845,7 @@ internal partial class Module1
 		return s;
 	}
 
-	internal static unsafe std.lb* bez(std.lb* s)
+	internal static unsafe std.lb* StringVectorConstruct(std.lb* s)
 	{
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
@@ -879,7 +879,7 @@ internal partial class Module1
 		uint num = (uint)(*(int*)((ulong)s + 4uL));
 		if (num != 0)
 		{
-			aui(num);
+			ReleaseRefCount(num);
 		}
 	}
 
@@ -922,11 +922,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same pattern as bbu, for FactorData records of 68 bytes each; returns false and leaves the
-	/// list empty when _Newcapacity is 0.
+	/// Same pattern as VectorBuy, for FactorData records of 68 bytes each; returns false and leaves
+	/// the list empty when _Newcapacity is 0.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool bfr(std.lx* s, uint _Newcapacity)
+	internal static unsafe bool FactorDataVectorBuy(std.lx* s, uint _Newcapacity)
 	{
 		*(int*)s = 0;
 		*(int*)((ulong)s + 4uL) = 0;
@@ -940,7 +940,7 @@ internal partial class Module1
 			{
 				bgv();
 			}
-			galdezo.mfa.adapter.FactorData* argument = bgz((std.mf*)s, _Newcapacity);
+			galdezo.mfa.adapter.FactorData* argument = FactorDataAllocate((std.mf*)s, _Newcapacity);
 			*(galdezo.mfa.adapter.FactorData**)s = *(galdezo.mfa.adapter.FactorData**)((ulong)s + 4uL) = argument;
 			*(int*)((ulong)s + 8uL) = (int)_Newcapacity * 68 + (int)argument;
 			result = true;
@@ -986,7 +986,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool bfy(std.lb* s)
+	internal static unsafe bool StringVectorHasUnusedCapacity(std.lb* s)
 	{
 		return *(int*)((ulong)s + 8uL) != *(int*)((ulong)s + 4uL);
 	}
@@ -1023,14 +1023,14 @@ internal partial class Module1
 	/// <summary>
 	/// Empty wide string: size 0, inline capacity 7, and a 16-bit terminator at the start.
 	/// </summary>
-	internal static unsafe void bgg(std.dx* s)
+	internal static unsafe void InitEmptyWideString(std.dx* s)
 	{
 		*(int*)((ulong)s + 16uL) = 0;
 		*(int*)((ulong)s + 20uL) = 7;
 		*(short*)s = 0;
 	}
 
-	internal static unsafe uint bgh(std.dx* s)
+	internal static unsafe uint WideStringSize(std.dx* s)
 	{
 		return (uint)(*(int*)((ulong)s + 16uL));
 	}
@@ -1078,7 +1078,7 @@ internal partial class Module1
 	/// Calls blq on each 68-byte record from _First up to but not including _Last; an empty range
 	/// does nothing.
 	/// </summary>
-	internal static unsafe void bgw(std.lx* s, galdezo.mfa.adapter.FactorData* _First, galdezo.mfa.adapter.FactorData* _Last)
+	internal static unsafe void FactorDataVectorDestroyRange(std.lx* s, galdezo.mfa.adapter.FactorData* _First, galdezo.mfa.adapter.FactorData* _Last)
 	{
 		galdezo.mfa.adapter.FactorData* ptr = _First;
 		if (_First != _Last)
@@ -1092,12 +1092,12 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe uint bgx(std.lx* s)
+	internal static unsafe uint FactorDataVectorCapacity(std.lx* s)
 	{
 		return (uint)(*(int*)((ulong)s + 8uL) - *(int*)s) / 68u;
 	}
 
-	internal static unsafe uint bgy(std.lx* A_0)
+	internal static unsafe uint FactorDataVectorMaxSize(std.lx* A_0)
 	{
 		return 63161283u;
 	}
@@ -1106,7 +1106,7 @@ internal partial class Module1
 	/// Byte size is _Count * 68; counts above 63161283 would wrap, so the size is forced to
 	/// uint.MaxValue so the allocation fails rather than comes up short.
 	/// </summary>
-	internal static unsafe galdezo.mfa.adapter.FactorData* bgz(std.mf* s, uint _Count)
+	internal static unsafe galdezo.mfa.adapter.FactorData* FactorDataAllocate(std.mf* s, uint _Count)
 	{
 		uint num = _Count * 68u;
 		if (_Count > 63161283u)
@@ -1114,9 +1114,8 @@ internal partial class Module1
 			num = uint.MaxValue;
 		}
 		// Zero bytes yields null without allocating; 4096 bytes or more uses the aligned path in
-		// bbk.
-		void* result = ((num >= 4096) ? bbk(num) : ((num == 0) ? null : (void*)@new(num)));
-		return (galdezo.mfa.adapter.FactorData*)result;
+		// AllocateAligned.
+		return (galdezo.mfa.adapter.FactorData*)((num >= 4096) ? AllocateAligned(num) : ((num == 0) ? null : @new(num)));
 	}
 
 	internal static unsafe std.mj* bhb(std.ms* s)
@@ -1152,7 +1151,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe uint bhh(std.lb* s)
+	internal static unsafe uint StringVectorCapacity(std.lb* s)
 	{
 		return (uint)(*(int*)((ulong)s + 8uL) - *(int*)s) / 24u;
 	}
@@ -1208,12 +1207,12 @@ internal partial class Module1
 		return s;
 	}
 
-	internal static unsafe void bhs(char* _Left, char* _Right)
+	internal static unsafe void AssignWideChar(char* _Left, char* _Right)
 	{
 		*(short*)_Left = *(short*)_Right;
 	}
 
-	internal static unsafe char* bht(char* _First1, char* _First2, uint _Count)
+	internal static unsafe char* MoveWideChars(char* _First1, char* _First2, uint _Count)
 	{
 		return (char*)memmove(_First1, _First2, _Count << 1);
 	}
@@ -1222,7 +1221,7 @@ internal partial class Module1
 	/// Counts 16-bit units up to the first zero; the byte distance is halved, so "ab" followed by a
 	/// terminator gives 2. An empty string gives 0.
 	/// </summary>
-	internal static unsafe uint bhu(char* _First)
+	internal static unsafe uint WideStringLength(char* _First)
 	{
 		char* ptr = _First;
 		if (*(short*)_First != 0)

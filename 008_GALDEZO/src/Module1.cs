@@ -12,19 +12,19 @@ internal partial class Module1
     /// so native code may hold raw pointers to them across garbage collections.
     /// </summary>
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static b.Progress initProgressA;
+    internal static CrtImplementationDetails.Progress initProgressA;
     [System.Runtime.CompilerServices.FixedAddressValueType]
     internal static int initStateA;
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static b.Progress initProgressB;
+    internal static CrtImplementationDetails.Progress initProgressB;
     [System.Runtime.CompilerServices.FixedAddressValueType]
     internal static int initStateB;
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static b.Progress initProgressC;
+    internal static CrtImplementationDetails.Progress initProgressC;
     [System.Runtime.CompilerServices.FixedAddressValueType]
     internal static bool initFlag;
     [System.Runtime.CompilerServices.FixedAddressValueType]
-    internal static b.Progress initProgressD;
+    internal static CrtImplementationDetails.Progress initProgressD;
     /// <summary>
     /// The exit-list fields below are reached through raw pointers from native code, so they need
     /// the same fixed address as the init fields above.
@@ -406,7 +406,7 @@ internal partial class Module1
         uint refBlock = *(uint*) ( ( int )_This + 4 + 4 );
         if ( refBlock != 0 )
         {
-            aui(refBlock);
+            ReleaseRefCount(refBlock);
         }
         // Bit 0 of _Flags picks "destroy and free" over "destroy only". With it clear the memory
         // stays with the caller. The 12 bytes given to delete must match the handler's size.
@@ -421,7 +421,7 @@ internal partial class Module1
         uint refBlock = *(uint*) ( ( int )_This + 4 + 4 );
         if ( refBlock != 0 )
         {
-            aui(refBlock);
+            ReleaseRefCount(refBlock);
         }
     }
     internal static unsafe void DestroyDn( std.dn* _This )
@@ -437,7 +437,7 @@ internal partial class Module1
         uint refBlock = *(uint*) ( ( int )_This + 4 );
         if ( refBlock != 0 )
         {
-            aui(refBlock);
+            ReleaseRefCount(refBlock);
         }
     }
     internal static unsafe void ReleaseSharedPtr( std.ds* _This )
@@ -445,7 +445,7 @@ internal partial class Module1
         uint refBlock = *(uint*) ( ( int )_This + 4 );
         if ( refBlock != 0 )
         {
-            aui(refBlock);
+            ReleaseRefCount(refBlock);
         }
     }
     /// <summary>
@@ -606,7 +606,7 @@ internal partial class Module1
         uint refBlock = *(uint*) ( ( int )_This + 4 );
         if ( refBlock != 0 )
         {
-            aui(refBlock);
+            ReleaseRefCount(refBlock);
         }
     }
     internal static unsafe void ReleaseEs( std.es* _This )
@@ -614,7 +614,7 @@ internal partial class Module1
         uint refBlock = *(uint*) ( ( int )_This + 4 );
         if ( refBlock != 0 )
         {
-            aui(refBlock);
+            ReleaseRefCount(refBlock);
         }
     }
     /// <summary>

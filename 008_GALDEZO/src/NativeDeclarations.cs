@@ -88,56 +88,56 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size=12), NativeCppClass] internal struct ok { }
     [NativeCppClass] internal struct om { }
     [StructLayout(LayoutKind.Sequential, Size=12), NativeCppClass] internal struct oo { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct pg { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct pt { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct pu { }
-    [NativeCppClass] internal struct pv { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct qg { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct qh { }
-    [NativeCppClass] internal struct qi { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct qs { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct AuthenticatedUnenrollPtdFactorPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct CheckFactorEnrollmentPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct CheckFactorEnrollmentPtrBase { }
+    [NativeCppClass] internal struct CheckFactorEnrollmentRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct CheckPolicyIsInstalledPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct CheckPolicyIsInstalledPtrBase { }
+    [NativeCppClass] internal struct CheckPolicyIsInstalledRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct EnrollBluetoothFactorPtr { }
     [NativeCppClass] internal struct qt { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct qu { }
-    [NativeCppClass] internal struct qv { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct EnrollBluetoothFactorPtrBase { }
+    [NativeCppClass] internal struct EnrollBluetoothFactorRefCount { }
     [NativeCppClass] internal struct random_access_iterator_tag { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct rg { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ri { }
-    [NativeCppClass] internal struct rj { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct rt { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ru { }
-    [NativeCppClass] internal struct rv { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct sm { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct so { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ue { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct va { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct vb { }
-    [NativeCppClass] internal struct vc { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct vn { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct EnrollFactorPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct EnrollFactorPtrBase { }
+    [NativeCppClass] internal struct EnrollFactorRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct EnrollPtdFactorPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct EnrollPtdFactorPtrBase { }
+    [NativeCppClass] internal struct EnrollPtdFactorRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct FactorsDataActionPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct FactorsDataActionPtrBase { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetBluetoothDevicesPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetBTStateActionPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetBTStateActionPtrBase { }
+    [NativeCppClass] internal struct GetBTStateActionRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetFactorEnrollmentDataActionPtr { }
     [NativeCppClass] internal struct vo { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct vp { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetFactorEnrollmentDataActionPtrBase { }
     [NativeCppClass] internal struct vr { }
     [NativeCppClass] internal struct vs { }
     [NativeCppClass] internal struct vt { }
     [NativeCppClass] internal struct vu { }
-    [NativeCppClass] internal struct vv { }
+    [NativeCppClass] internal struct GetFactorEnrollmentDataActionRefCount { }
     [NativeCppClass] internal struct vw { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct wh { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct wi { }
-    [NativeCppClass] internal struct wj { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct wt { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct wu { }
-    [NativeCppClass] internal struct wv { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct xe { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct xf { }
-    [NativeCppClass] internal struct xg { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct xp { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct xq { }
-    [NativeCppClass] internal struct xr { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ya { }
-    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct yb { }
-    [NativeCppClass] internal struct yc { }
-    [StructLayout(LayoutKind.Sequential, Size=40), NativeCppClass] internal struct yo { }
-    [NativeCppClass] internal struct yp { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetUsersActionPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetUsersActionPtrBase { }
+    [NativeCppClass] internal struct GetUsersActionRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetFactorEnrollmentParametersActionPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct GetFactorEnrollmentParametersActionPtrBase { }
+    [NativeCppClass] internal struct GetFactorEnrollmentParametersActionRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct NoopActionPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct NoopActionPtrBase { }
+    [NativeCppClass] internal struct NoopActionRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ProofedUnenrollFactorPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ProofedUnenrollFactorPtrBase { }
+    [NativeCppClass] internal struct ProofedUnenrollFactorRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ProofedUnenrollPtdFactorPtr { }
+    [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct ProofedUnenrollPtdFactorPtrBase { }
+    [NativeCppClass] internal struct ProofedUnenrollPtdFactorRefCount { }
+    [StructLayout(LayoutKind.Sequential, Size=40), NativeCppClass] internal struct CallbackFuncClass { }
+    [NativeCppClass] internal struct CallbackFuncBase { }
     [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct yq { }
     [StructLayout(LayoutKind.Sequential, Size=8), NativeCppClass] internal struct zb { }
     [NativeCppClass] internal struct fd { [StructLayout(LayoutKind.Sequential, Size=16), NativeCppClass] internal struct _Bxty { } }
@@ -212,7 +212,7 @@ namespace GALDEZO.MFA.Adapter
     }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal enum Progress { }
 }
@@ -226,20 +226,20 @@ namespace b
 
 /// <summary>
 /// Native members of the module that the code calls and nothing declares: its own compiled C++
-/// functions (destructors, shared-pointer and vector helpers, the handle release aui, the length
-/// errors), in the form of the existing externs.
+/// functions (destructors, shared-pointer and vector helpers, the control-block release
+/// ReleaseRefCount, the length errors), in the form of the existing externs.
 /// </summary>
 internal partial class Module1
 {
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void aui(uint p0);
+    internal static extern void ReleaseRefCount(uint p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void bnr(std.oe* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void css(std.yo* p0);
+    internal static extern unsafe void css(std.CallbackFuncClass* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe std.cz* ayo(std.cz* p0, sbyte* p1, uint p2);
@@ -281,34 +281,34 @@ internal partial class Module1
     internal static extern unsafe void* blq(galdezo.mfa.adapter.FactorData* p0, uint p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void bsc(std.pt* p0, galdezo.mfa.adapter.CheckFactorEnrollment* p1, std.cf p2);
+    internal static extern unsafe void bsc(std.CheckFactorEnrollmentPtr* p0, galdezo.mfa.adapter.CheckFactorEnrollment* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void bta(std.qg* p0, galdezo.mfa.adapter.CheckPolicyIsInstalled* p1, std.cf p2);
+    internal static extern unsafe void bta(std.CheckPolicyIsInstalledPtr* p0, galdezo.mfa.adapter.CheckPolicyIsInstalled* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void btp(galdezo.mfa.adapter.EnrollFactor* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void buo(std.qs* p0, galdezo.mfa.adapter.EnrollBluetoothFactor* p1, std.cf p2);
+    internal static extern unsafe void buo(std.EnrollBluetoothFactorPtr* p0, galdezo.mfa.adapter.EnrollBluetoothFactor* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void bup(std.er* p0, std.qs* p1);
+    internal static extern unsafe void bup(std.er* p0, std.EnrollBluetoothFactorPtr* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void bvs(std.rg* p0, galdezo.mfa.adapter.EnrollFactor* p1, std.cf p2);
+    internal static extern unsafe void bvs(std.EnrollFactorPtr* p0, galdezo.mfa.adapter.EnrollFactor* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void bvt(std.er* p0, std.rg* p1);
+    internal static extern unsafe void bvt(std.er* p0, std.EnrollFactorPtr* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void bvu(byte* p0, byte* p1, byte* p2, std.of* p3);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void bwt(std.rt* p0, galdezo.mfa.adapter.EnrollPtdFactor* p1, std.cf p2);
+    internal static extern unsafe void bwt(std.EnrollPtdFactorPtr* p0, galdezo.mfa.adapter.EnrollPtdFactor* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void bwu(std.er* p0, std.rt* p1);
+    internal static extern unsafe void bwu(std.er* p0, std.EnrollPtdFactorPtr* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void byr(std.ly* p0);
@@ -323,13 +323,13 @@ internal partial class Module1
     internal static extern unsafe void* bzt(std.mc* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void cbg(std.sm* p0, galdezo.mfa.adapter.FactorsDataAction* p1, std.cf p2);
+    internal static extern unsafe void cbg(std.FactorsDataActionPtr* p0, galdezo.mfa.adapter.FactorsDataAction* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe std.lb* cbn(std.lb* p0, std.lb* p1, std.lb* p2, std.mr* p3);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void ckt(std.va* p0, galdezo.mfa.adapter.GetBTStateAction* p1, std.cf p2);
+    internal static extern unsafe void ckt(std.GetBTStateActionPtr* p0, galdezo.mfa.adapter.GetBTStateAction* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void clq(std.vo* p0, std.vo* p1);
@@ -344,7 +344,7 @@ internal partial class Module1
     internal static extern unsafe void cmr(galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* p0, galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* p1, std.vr* p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void cmx(std.vn* p0, galdezo.mfa.adapter.GetFactorEnrollmentDataAction* p1, std.cf p2);
+    internal static extern unsafe void cmx(std.GetFactorEnrollmentDataActionPtr* p0, galdezo.mfa.adapter.GetFactorEnrollmentDataAction* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* cnc(galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* p0, galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* p1, galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* p2, std.vr* p3);
@@ -353,31 +353,25 @@ internal partial class Module1
     internal static extern unsafe void coc(galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* p0, galdezo.mfa.adapter.FactorEnrollmentPropertyAdapter* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void coq(std.wh* p0, galdezo.mfa.adapter.GetUsersAction* p1, std.cf p2);
+    internal static extern unsafe void coq(std.GetUsersActionPtr* p0, galdezo.mfa.adapter.GetUsersAction* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void cpo(std.wt* p0, galdezo.mfa.adapter.GetFactorEnrollmentParametersAction* p1, std.cf p2);
+    internal static extern unsafe void cpo(std.GetFactorEnrollmentParametersActionPtr* p0, galdezo.mfa.adapter.GetFactorEnrollmentParametersAction* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void cqi(std.xe* p0, galdezo.mfa.adapter.NoopAction* p1, std.cf p2);
+    internal static extern unsafe void cqi(std.NoopActionPtr* p0, galdezo.mfa.adapter.NoopAction* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void crd(std.xp* p0, galdezo.mfa.adapter.ProofedUnenrollFactor* p1, std.cf p2);
+    internal static extern unsafe void crd(std.ProofedUnenrollFactorPtr* p0, galdezo.mfa.adapter.ProofedUnenrollFactor* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void csa(std.ya* p0, galdezo.mfa.adapter.ProofedUnenrollPtdFactor* p1, std.cf p2);
+    internal static extern unsafe void csa(std.ProofedUnenrollPtdFactorPtr* p0, galdezo.mfa.adapter.ProofedUnenrollPtdFactor* p1, std.cf p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void csb(std.er* p0, std.ya* p1);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void cwy(GALDEZO.MFA.Adapter.d.__l3.dm* p0, int p1);
+    internal static extern unsafe void csb(std.er* p0, std.ProofedUnenrollPtdFactorPtr* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe std.locale._Locimp* cxm([MarshalAs(UnmanagedType.U1)] bool p0);
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void cxq(GALDEZO.MFA.Adapter.e.__l2.za* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void czz(std.cz* p0, std.cz* p1);

@@ -4,15 +4,16 @@ namespace std
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Fixed 40-byte native layout. Destroy hands the same memory to css as a yo pointer.
+    /// Fixed 40-byte native layout. Destroy hands the same memory to css as a CallbackFuncClass
+    /// pointer.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=40), NativeCppClass, UnsafeValueType]
-    internal struct yn
+    internal struct CallbackFunction
     {
         [SpecialName]
-        public static unsafe void Destroy(yn* instance)
+        public static unsafe void Destroy(CallbackFunction* instance)
         {
-            Module1.css((yo*) instance);
+            Module1.css((CallbackFuncClass*) instance);
         }
     }
 }

@@ -142,7 +142,7 @@ namespace GALDEZO.MFA.Adapter
         {
             string[][] reply;
             int hr = Engine.Call(out reply, "policy");
-            this.InstallationStatus = Module1.bso((galdezo.mfa.adapter.PolicyInstallationStatus) int.Parse(Engine.Field(reply, "installation", 1) ?? "0"));
+            this.InstallationStatus = Module1.ToManagedInstallationStatus((galdezo.mfa.adapter.PolicyInstallationStatus) int.Parse(Engine.Field(reply, "installation", 1) ?? "0"));
             return hr;
         }
     }
@@ -169,7 +169,7 @@ namespace GALDEZO.MFA.Adapter
         {
             string[][] reply;
             int hr = Engine.Call(out reply, "enroll", this.user.Value, this.factorName, Engine.Window(this.uiContext));
-            this.EnrollmentStatus = Module1.brt((galdezo.mfa.adapter.FactorEnrollmentStatus) int.Parse(Engine.Field(reply, "status", 1) ?? "0"));
+            this.EnrollmentStatus = Module1.ToManagedEnrollmentStatus((galdezo.mfa.adapter.FactorEnrollmentStatus) int.Parse(Engine.Field(reply, "status", 1) ?? "0"));
             return hr;
         }
     }
@@ -218,7 +218,7 @@ namespace GALDEZO.MFA.Adapter
         {
             string[][] reply;
             this.RaisePtdReady();
-            return Engine.Call(out reply, "enroll-bt", this.user.Value, this.factorName, BitConverter.ToString(this.address).Replace("-", ""), (int) Module1.btz(this.deviceType));
+            return Engine.Call(out reply, "enroll-bt", this.user.Value, this.factorName, BitConverter.ToString(this.address).Replace("-", ""), (int) Module1.ToNativeBluetoothDeviceType(this.deviceType));
         }
     }
 

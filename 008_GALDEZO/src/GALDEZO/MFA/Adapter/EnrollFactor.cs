@@ -10,7 +10,7 @@ namespace GALDEZO.MFA.Adapter
     /// </summary>
     public partial class EnrollFactor : Action
     {
-        private unsafe std.rg* m_impl;
+        private unsafe std.EnrollFactorPtr* m_impl;
         /// <summary>
         /// Context block; it is destroyed with bnr and then freed, and set to null so a repeat call
         /// does nothing.
@@ -19,7 +19,7 @@ namespace GALDEZO.MFA.Adapter
 
         private unsafe void DestroyImpl()
         {
-            std.rg* impl = this.m_impl;
+            std.EnrollFactorPtr* impl = this.m_impl;
             if (impl != null)
             {
                 // Reads the 32-bit handle stored 4 bytes into the impl; zero means no handle is
@@ -27,7 +27,7 @@ namespace GALDEZO.MFA.Adapter
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 Module1.delete(impl, 8);
             }
@@ -47,13 +47,13 @@ namespace GALDEZO.MFA.Adapter
 
         private unsafe void FinalizeImpl()
         {
-            std.rg* impl = this.m_impl;
+            std.EnrollFactorPtr* impl = this.m_impl;
             if (impl != null)
             {
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 Module1.delete(impl, 8);
             }

@@ -12,11 +12,11 @@ namespace GALDEZO.MFA.Adapter
         /// <summary>
         /// Owned native object; null once released, so a second release does nothing.
         /// </summary>
-        private unsafe std.rt* m_impl;
+        private unsafe std.EnrollPtdFactorPtr* m_impl;
 
         private unsafe void DestroyImpl()
         {
-            std.rt* impl = this.m_impl;
+            std.EnrollPtdFactorPtr* impl = this.m_impl;
             if (impl != null)
             {
                 // Reads the 32-bit handle stored 4 bytes into the native object; zero means no
@@ -24,7 +24,7 @@ namespace GALDEZO.MFA.Adapter
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 // The handle is closed before the 8-byte block that holds it is freed; after the
                 // free it can no longer be read.
@@ -35,13 +35,13 @@ namespace GALDEZO.MFA.Adapter
 
         private unsafe void FinalizeImpl()
         {
-            std.rt* impl = this.m_impl;
+            std.EnrollPtdFactorPtr* impl = this.m_impl;
             if (impl != null)
             {
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 Module1.delete(impl, 8);
             }

@@ -10,12 +10,12 @@ namespace GALDEZO.MFA.Adapter
     /// </summary>
     public partial class FactorsDataAction : Action
     {
-        private unsafe std.sm* m_impl;
+        private unsafe std.FactorsDataActionPtr* m_impl;
         private string[][] m_factorSets;
 
         private unsafe void DestroyImpl()
         {
-            std.sm* impl = this.m_impl;
+            std.FactorsDataActionPtr* impl = this.m_impl;
             if (impl != null)
             {
                 // Reads the 32-bit handle stored 4 bytes into the native object; zero means no
@@ -23,7 +23,7 @@ namespace GALDEZO.MFA.Adapter
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 Module1.delete(impl, 8);
             }

@@ -9,11 +9,11 @@ namespace GALDEZO.MFA.Adapter
     /// </summary>
     public partial class GetBTStateAction : Action
     {
-        private unsafe std.va* m_impl;
+        private unsafe std.GetBTStateActionPtr* m_impl;
 
         private unsafe void DestroyImpl()
         {
-            std.va* impl = this.m_impl;
+            std.GetBTStateActionPtr* impl = this.m_impl;
             if (impl != null)
             {
                 // Reads the 32-bit handle stored 4 bytes into the native object; zero means no
@@ -21,7 +21,7 @@ namespace GALDEZO.MFA.Adapter
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 Module1.delete(impl, 8);
             }

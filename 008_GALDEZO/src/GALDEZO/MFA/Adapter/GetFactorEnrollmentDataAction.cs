@@ -10,11 +10,11 @@ namespace GALDEZO.MFA.Adapter
     /// </summary>
     public partial class GetFactorEnrollmentDataAction : Action
     {
-        private unsafe std.vn* m_impl;
+        private unsafe std.GetFactorEnrollmentDataActionPtr* m_impl;
 
         private unsafe void DestroyImpl()
         {
-            std.vn* impl = this.m_impl;
+            std.GetFactorEnrollmentDataActionPtr* impl = this.m_impl;
             if (impl != null)
             {
                 // Reads the 32-bit handle stored 4 bytes into the native object; zero means no
@@ -22,7 +22,7 @@ namespace GALDEZO.MFA.Adapter
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 Module1.delete(impl, 8);
             }

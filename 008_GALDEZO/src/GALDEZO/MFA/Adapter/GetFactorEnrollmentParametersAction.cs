@@ -10,11 +10,11 @@ namespace GALDEZO.MFA.Adapter
     /// </summary>
     public partial class GetFactorEnrollmentParametersAction : Action
     {
-        private unsafe std.wt* m_impl;
+        private unsafe std.GetFactorEnrollmentParametersActionPtr* m_impl;
 
         private unsafe void DestroyImpl()
         {
-            std.wt* impl = this.m_impl;
+            std.GetFactorEnrollmentParametersActionPtr* impl = this.m_impl;
             if (impl != null)
             {
                 // Reads the 32-bit handle stored 4 bytes into the native object; zero means no
@@ -22,7 +22,7 @@ namespace GALDEZO.MFA.Adapter
                 uint handle = (uint) *((int*) (((byte*) impl) + 4));
                 if (handle != 0)
                 {
-                    Module1.aui(handle);
+                    Module1.ReleaseRefCount(handle);
                 }
                 Module1.delete(impl, 8);
             }
