@@ -134,13 +134,8 @@ namespace MfaFactorManagement.Model.Actions
         /// <summary>
         /// Returns the number of completely enrolled factor sets
         /// </summary>
-        /// <param name="policyActionFactorsData"></param>
+        /// <param name="sets"></param>
         /// <returns></returns>
-        private async Task<int> CompletelyEnrolledFactorSetCount(PolicyActionFactorsData policyActionFactorsData)
-        {
-            return (await CompletelyEnrolledFactorSetCount(policyActionFactorsData.sets));
-        }
-
         private async Task<int> CompletelyEnrolledFactorSetCount(string[][] sets)
         {
             int count = 0;

@@ -323,14 +323,6 @@ namespace MfaFactorManagement.Model.Actions
         Dictionary<string, AFactor> _factors = new Dictionary<string, AFactor>();
 
         /// <summary>
-        /// Count the number of factors set completely enrolled.
-        /// </summary>
-        private async Task<int> CompletelyEnrolledFactorSetCount(GALDEZO.MFA.Adapter.PolicyActionFactorsData policyActionFactorsData)
-        {
-            return await CompletelyEnrolledFactorSetCount(policyActionFactorsData.sets);
-        }
-
-        /// <summary>
         /// Count the number of the given factor sets completely enrolled.
         /// </summary>
         private async Task<int> CompletelyEnrolledFactorSetCount(string[][] sets)
