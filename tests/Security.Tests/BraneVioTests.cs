@@ -70,6 +70,10 @@ public class BraneVioTests : IDisposable
         var weak = new CustomX509Certificate2(TestSupport.MakeCertificate(folder, bits: 1024));
         Assert.False(weak.IsValid);
         Assert.Equal(Resources.Certificate_Unsupported_Key_Size, weak.Information);
+        // An ECC key, which PublicKey.Key does not decode, is an unsupported key too: the store's list is still built.
+        var ecc = new CustomX509Certificate2(TestSupport.MakeCertificate(folder, newKey: "ec -pkeyopt ec_paramgen_curve:prime256v1"));
+        Assert.False(ecc.IsValid);
+        Assert.Equal(Resources.Certificate_Unsupported_Key_Size, ecc.Information);
 
         // A 2048-bit key with its private key passes both rules and goes on to open the key
         // through CNG (crypt32.dll), where Mono stops.

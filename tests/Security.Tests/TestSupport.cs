@@ -62,10 +62,10 @@ static class TestSupport
     /// A self-signed RSA certificate with its private key, made by openssl in a form Mono imports;
     /// cert.p7b beside it holds the certificate alone (Mono does not export PKCS#7).
     /// </summary>
-    public static X509Certificate2 MakeCertificate(string folder, string subject = "/CN=Test Admin", int days = 30, int bits = 2048)
+    public static X509Certificate2 MakeCertificate(string folder, string subject = "/CN=Test Admin", int days = 30, int bits = 2048, string newKey = null)
     {
         string key = Path.Combine(folder, "key.pem"), cert = Path.Combine(folder, "cert.pem"), pfx = Path.Combine(folder, "cert.pfx");
-        Run("openssl", $"req -x509 -newkey rsa:{bits} -nodes -keyout \"{key}\" -out \"{cert}\" -subj \"{subject}\" -days {days}");
+        Run("openssl", $"req -x509 -newkey {newKey ?? "rsa:" + bits} -nodes -keyout \"{key}\" -out \"{cert}\" -subj \"{subject}\" -days {days}");
         Run("openssl", $"pkcs12 -export -inkey \"{key}\" -in \"{cert}\" -out \"{pfx}\" -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
         Run("openssl", $"crl2pkcs7 -nocrl -certfile \"{cert}\" -outform DER -out \"{Path.Combine(folder, "cert.p7b")}\"");
         return new X509Certificate2(pfx, "", X509KeyStorageFlags.Exportable);

@@ -86,6 +86,11 @@ namespace BraneVio.Models
             {
                 UpdateCertificateException(ex)  ;
             }
+            catch (NotSupportedException)
+            {
+                // PublicKey.Key decodes RSA and DSA keys only; another key type (ECC) is not a supported key.
+                Information = Resources.Certificate_Unsupported_Key_Size;
+            }
         }
 
         /// <summary>
