@@ -60,14 +60,14 @@ namespace AuthenticateProfileEditor.ViewModel
                 return new RelayCommand(x =>
                     {
                         var e = x as NavigatingCancelEventArgs;
-                        // Every navigation inside the embedded browser is cancelled. Links go to
-                        // the default browser instead.
-                        e.Cancel = true;
-
                         if (e == null || e.Uri == this.CurrentUri)
                         {
                             return;
                         }
+
+                        // Every other navigation inside the embedded browser is cancelled. Links
+                        // go to the default browser instead.
+                        e.Cancel = true;
 
                         // File addresses are never handed out. Only non-file links reach
                         // Process.Start, which opens them with the system's default handler.
