@@ -34,11 +34,11 @@ namespace ProfileEditorDLL.ViewModels
             get {
                 return new RelayCommand((object x) => {
                     NavigatingCancelEventArgs args = x as NavigatingCancelEventArgs;
-                    args.Cancel = true;
-
                     if (args == null || args.Uri == CurrentUri) {
                         return;
                     }
+                    args.Cancel = true;
+
                     if (!new Uri(args.Uri.AbsoluteUri).IsFile) {
                         Process.Start(args.Uri.AbsoluteUri);
                     }
