@@ -17,6 +17,11 @@ namespace MfaFactorManagement.BluetoothEnroll
         /// </summary>
         private BluetoothEnrollmentModel _model = new BluetoothEnrollmentModel();
 
+        /// <summary>
+        /// Set while the iPhone support check runs, so Next cannot go on with the type from before it.
+        /// </summary>
+        private bool _checkingIPhone;
+
 		#region Constructors
 		public BTLandingViewModel(AFactor _factorModel)
         {
@@ -40,8 +45,8 @@ namespace MfaFactorManagement.BluetoothEnroll
         }
 
         public bool IsNextEnabled {
-            // Next stays disabled until a phone type has been chosen.
-            get { return Model.PhoneType != BluetoothEnrollmentModel.DeviceType.Unknown; }
+            // Next stays disabled until a phone type has been chosen and its security type is known.
+            get { return Model.PhoneType != BluetoothEnrollmentModel.DeviceType.Unknown && !_checkingIPhone; }
             set { }
         }
 
@@ -89,19 +94,25 @@ namespace MfaFactorManagement.BluetoothEnroll
 		public async void SetPhoneType(BluetoothEnrollmentModel.DeviceType type)
         {
             // The phone type is set before the await, but the notifications below only fire after
-            // the security type is resolved, so the radio buttons and Next update late for an
-            // iPhone.
+            // the security type is resolved, so the radio buttons update late for an iPhone. Next
+            // is disabled while the check runs.
             _model.PhoneType = type;
 
             if (type == BluetoothEnrollmentModel.DeviceType.iPhone)
             {
+                _checkingIPhone = true;
+                OnPropertyChanged("IsNextEnabled");
                 var enrollmentType = await getSupportedIPhoneEnrollmentType();
                 if (_model.PhoneType != type)
                     return;
+                _checkingIPhone = false;
                 _model.Factor.SecurityEnrollmentType = enrollmentType;
             }
             else
+            {
+                _checkingIPhone = false;
                 _model.Factor.SecurityEnrollmentType = SecurityEnrollmentType.Secure;
+            }
 
             OnPropertyChanged("AndroidSelected");
             OnPropertyChanged("iPhoneSelected");
