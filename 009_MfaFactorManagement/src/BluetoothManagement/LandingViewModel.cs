@@ -34,11 +34,12 @@ namespace MfaFactorManagement.BluetoothManagement
                 // other case keeps Secure.
                 if (this.Factor.SecurityEnrollmentType == SecurityEnrollmentType.Soft)
                 {
-                    // UpdateEnrolledType is async void and no change notification is raised, so a
-                    // binding that has already read SecureBtTextVisibility keeps its old value.
+                    // UpdateEnrolledType is async void, so a binding may already have read
+                    // SecureBtTextVisibility: the change is notified.
                     if (await this.Factor.IsFactorEnrolled())
                     {
                         this.enrolledType = SecurityEnrollmentType.Soft;
+                        OnPropertyChanged("SecureBtTextVisibility");
                     }
                 }
         }
