@@ -239,7 +239,7 @@ namespace AuthenticateProfileEditor.Helper
             }
             else
             {
-                status = ValidateCertificate(X509Certificate2);
+                status = ValidateCertificate(X509Certificate2, true);
                 if (status == ConfigurationFileLoadStatus.CertExpired)//an expired certificate is still accepted
                 {
                     status = ConfigurationFileLoadStatus.OK;
