@@ -59,8 +59,9 @@ static class TestSupport
     }
 
     /// <summary>
-    /// A self-signed RSA certificate with its private key, made by openssl in a form Mono imports;
-    /// cert.p7b beside it holds the certificate alone (Mono does not export PKCS#7).
+    /// A self-signed certificate with its private key (RSA, or the openssl key spec newKey names),
+    /// made by openssl in a form Mono imports; cert.p7b beside it holds the certificate alone (Mono
+    /// does not export PKCS#7).
     /// </summary>
     public static X509Certificate2 MakeCertificate(string folder, string subject = "/CN=Test Admin", int days = 30, int bits = 2048, string newKey = null)
     {
